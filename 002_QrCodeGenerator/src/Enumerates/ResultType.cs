@@ -1,0 +1,9 @@
+namespace QrCodeGenerator.Enumerates
+{
+    public enum ResultType
+    {
+        Updated,
+        Inserted,
+        Error
+    }
+}

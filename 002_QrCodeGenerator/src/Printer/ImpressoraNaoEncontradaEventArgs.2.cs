@@ -1,0 +1,4 @@
+namespace QrCodeGenerator.Printer
+{
+    public delegate void ImpressoraNaoEncontradDelegate(ImpressoraNaoEncontradaEventArgs _args);
+}

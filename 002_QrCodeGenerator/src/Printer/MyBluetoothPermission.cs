@@ -1,0 +1,10 @@
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui;
+
+namespace QrCodeGenerator.Printer
+{
+    internal class MyBluetoothPermission : Permissions.BasePlatformPermission
+    {
+
+    }
+}
