@@ -670,7 +670,7 @@ public partial class MainPage : ContentPage
     private void MontaGradeSenhaComum()
     {
         // Montando a grade da senha préferencial e retornando o grid
-        Grid gridSenhaComum = GridPreferencialDefault.Instancia.MontaSenhaPreferencial(gridPrincipal, gridQrCode, gridImprimeQrCode, gridEspera, gridFalha, QrCodeImage, lbMensagemQrCode, lbMensagemSenha, layoutMeio, exibeSeta:false);
+        Grid gridSenhaComum = GridPreferencialDefault.Instancia.MontaSenhaPreferencial(gridPrincipal, gridQrCode, gridImprimeQrCode, gridEspera, gridFalha, QrCodeImage, lbMensagemQrCode, lbMensagemSenha, layoutMeio);
 
         // Tornando o grid que contém a senha préferencial visível na página e adicionando o grid
         gridSenha.IsVisible = true;

@@ -1,4 +1,5 @@
 using QrCodeGenerator.Enumerates;
+using QrCodeGenerator.Core.DrawingCore;
 using QrCodeGenerator.Helpers;
 using SkiaSharp;
 
@@ -28,20 +29,20 @@ namespace QrCodeGenerator.GradesTotem
                         {
                             AreaPercentual = SKRect.Create(0, 7, 50, 93),
                             Cor = SKColors.Green,
-                            RegiaoImplementation = new RegiaoImplementation(nome: "ZONA 1", fatorRenderizacao: 2, ordemRenderizacao: 1, indice: 0, tiposConteudosPadrao: new TipoConteudoTotem[] { TipoConteudoTotem.Imagem, TipoConteudoTotem.Video }, permiteMudar: true)
+                            RegiaoImplementation = new RegiaoImplementation(descricao: "ZONA 1", ordemDesenho: 2, ordemLinha: 1, ordemColuna: 0, tipoConteudos: new TipoConteudoTotem[] { TipoConteudoTotem.Imagem, TipoConteudoTotem.Video }, preenchimentoObrigatorio: true)
                         }),
                         (regiao = new Regiao()
                         {
                             AreaPercentual = SKRect.Create(50, 7, 50, 93),
                             Cor = SKColors.Yellow,
-                            RegiaoImplementation = new RegiaoImplementation(nome: "ZONA 2", fatorRenderizacao: 1, ordemRenderizacao: 1, indice: 1, tiposConteudosPadrao: new TipoConteudoTotem[] { TipoConteudoTotem.DepartamentosTotem }, permiteMudar: true)
+                            RegiaoImplementation = new RegiaoImplementation(descricao: "ZONA 2", ordemDesenho: 1, ordemLinha: 1, ordemColuna: 1, tipoConteudos: new TipoConteudoTotem[] { TipoConteudoTotem.DepartamentosTotem }, preenchimentoObrigatorio: true)
                         }),
 
                         (regiao = new Regiao()
                         {
                             AreaPercentual = SKRect.Create(0, 0, 100, 7),
                             Cor = SKColors.CornflowerBlue,
-                            RegiaoImplementation = new RegiaoImplementation(nome: "ZONA 3", fatorRenderizacao: 3, ordemRenderizacao: 0, indice: 0, tiposConteudosPadrao: new TipoConteudoTotem[] { TipoConteudoTotem.Cabecalho }, permiteMudar: true)
+                            RegiaoImplementation = new RegiaoImplementation(descricao: "ZONA 3", ordemDesenho: 3, ordemLinha: 0, ordemColuna: 0, tipoConteudos: new TipoConteudoTotem[] { TipoConteudoTotem.Cabecalho }, preenchimentoObrigatorio: true)
                         }),
                     ];
 
@@ -52,20 +53,20 @@ namespace QrCodeGenerator.GradesTotem
                         {
                             AreaPercentual = SKRect.Create(0, 7, 100, 43),
                             Cor = SKColors.Yellow,
-                            RegiaoImplementation = new RegiaoImplementation(nome: "ZONA 1", fatorRenderizacao: 1, ordemRenderizacao: 1, indice: 0, tiposConteudosPadrao: new TipoConteudoTotem[] { TipoConteudoTotem.Imagem, TipoConteudoTotem.Video }, permiteMudar: true)
+                            RegiaoImplementation = new RegiaoImplementation(descricao: "ZONA 1", ordemDesenho: 1, ordemLinha: 1, ordemColuna: 0, tipoConteudos: new TipoConteudoTotem[] { TipoConteudoTotem.Imagem, TipoConteudoTotem.Video }, preenchimentoObrigatorio: true)
                         }),
                         (regiao = new Regiao()
                         {
                             AreaPercentual = SKRect.Create(0, 50, 100, 50),
                             Cor = SKColors.Green,
-                            RegiaoImplementation = new RegiaoImplementation(nome: "ZONA 2", fatorRenderizacao: 2, ordemRenderizacao: 2, indice: 0, tiposConteudosPadrao: new TipoConteudoTotem[] { TipoConteudoTotem.DepartamentosTotem }, permiteMudar: true)
+                            RegiaoImplementation = new RegiaoImplementation(descricao: "ZONA 2", ordemDesenho: 2, ordemLinha: 2, ordemColuna: 0, tipoConteudos: new TipoConteudoTotem[] { TipoConteudoTotem.DepartamentosTotem }, preenchimentoObrigatorio: true)
                         }),
 
                         (regiao = new Regiao()
                         {
                             AreaPercentual = SKRect.Create(0, 0, 100, 7),
                             Cor = SKColors.CornflowerBlue,
-                            RegiaoImplementation = new RegiaoImplementation(nome: "ZONA 3", fatorRenderizacao: 3, ordemRenderizacao: 0, indice: 0, tiposConteudosPadrao: new TipoConteudoTotem[] { TipoConteudoTotem.Cabecalho }, permiteMudar: true)
+                            RegiaoImplementation = new RegiaoImplementation(descricao: "ZONA 3", ordemDesenho: 3, ordemLinha: 0, ordemColuna: 0, tipoConteudos: new TipoConteudoTotem[] { TipoConteudoTotem.Cabecalho }, preenchimentoObrigatorio: true)
                         }),
                     ];
 

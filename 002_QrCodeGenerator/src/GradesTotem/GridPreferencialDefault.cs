@@ -8,7 +8,6 @@ using QrCodeGenerator.Enumerates;
 using QrCodeGenerator.Helpers;
 using QrCodeGenerator.Model;
 using QrCodeGenerator.MopupsTotem;
-using QrCodeGenerator.Task;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -258,7 +257,7 @@ namespace QrCodeGenerator.GradesTotem
                         LoggerHelper.GeraLog("Senha: " + result.senha + " - Código Departamento: " + codigoAssociado);
                     }
                     var tipoImpressora = await DbConfiguracaoDAO.ObtemTipoImpressora();
-                    if (VariaveisShared.ConfiguracaoModel.ImpressaoHabilitada && tipoImpressora != EnumTipoImpressora.Nenhuma && VariaveisShared.Printer == null || VariaveisShared.Printer != null && await VariaveisShared.Printer?.VerifyConnection() == false)
+                    if (VariaveisShared.ConfiguracaoModel.ImpressaoHabilitada && tipoImpressora != EnumTipoImpressora.None && VariaveisShared.Printer == null || VariaveisShared.Printer != null && await VariaveisShared.Printer?.VerifyConnection() == false)
                     {
                         MetodosShared.AvisoImpressoraNaoConectada($"A impressora {tipoImpressora} não está conectada!");
 
@@ -281,7 +280,7 @@ namespace QrCodeGenerator.GradesTotem
                 }
 
                 // Caso não exibe o qrCode exibe essa mensagem
-                if (VariaveisShared.ConfiguracaoModel.OpcaoPopup != EnumOpcaoPopup.Nenhum)
+                if (VariaveisShared.ConfiguracaoModel.OpcaoPopup != EnumModoQrCode.Placeholder_BrowserPopUps)
                 {
                     var mensagem = "Não foi possivel obter a senha! \n Servidor de DALVITIX 7 inalcançável.";
                     var largura = VariaveisShared.DALVITIXSizeHelper.LastWidht * (double)0.9;
@@ -393,7 +392,7 @@ namespace QrCodeGenerator.GradesTotem
         private async void ClienteEscolheImprimirSenha()
         {
             VariaveisShared.ImprimirSenhaClienteBackgroundClicked = false;
-            if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumOpcaoPopup.Nenhum)
+            if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Placeholder_BrowserPopUps)
             {
                 _gridPrincipal.IsVisible = false;
                 _gridImprimeQrCode.IsVisible = true;

@@ -5,7 +5,6 @@ using QrCodeGenerator.API;
 using QrCodeGenerator.ConfiguracoesLayout;
 using QrCodeGenerator.DAO;
 using QrCodeGenerator.Enumerates;
-using QrCodeGenerator.Integradoras.Servicos;
 using QrCodeGenerator.Model;
 using QrCodeGenerator.MopupsTotem;
 using QrCodeGenerator.Printer;
@@ -55,7 +54,7 @@ namespace QrCodeGenerator.Helpers
                     VariaveisShared.PrinterVerificada = true;
                     VariaveisShared.Printer = null;
 
-                    if (tipoImpressora == EnumTipoImpressora.NENHUMA)
+                    if (tipoImpressora == EnumTipoImpressora.None)
                     {
                         return;
                     }

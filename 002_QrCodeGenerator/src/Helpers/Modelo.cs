@@ -1,4 +1,5 @@
 using QrCodeGenerator.Enumerates;
+using QrCodeGenerator.Core.DrawingCore;
 using QrCodeGenerator.Model;
 using SkiaSharp;
 using System.Collections.Generic;

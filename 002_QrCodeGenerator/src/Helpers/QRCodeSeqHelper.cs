@@ -8,7 +8,6 @@ using QrCodeGenerator.ConfiguracoesLayout;
 using System.IO;
 using QrCodeGenerator.Enumerates;
 using System.Threading;
-using QrCodeGenerator.StaticClasses;
 using Microsoft.Maui.Platform;
 using QRCoder;
 using QrCodeGenerator.Model;

@@ -4,7 +4,7 @@ using System.Net;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using QrCodeGenerator.ConfiguracoesLayout;
-using QrCodeGenerator.ConfiguracoesModelo;
+using TBR.Componentes.Localizacao;
 using QrCodeGenerator.Helpers;
 using System.Net.Http;
 using System.Net.Http.Headers;

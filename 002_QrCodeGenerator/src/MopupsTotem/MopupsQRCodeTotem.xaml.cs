@@ -240,7 +240,7 @@ public partial class MopupsQRCodeTotem
         }
         catch (Exception ex)
         {
-            _ = Helpers.LoggerHelper.GeraLog($"Erro ao trocar a cor do fundo do PopUP - StackTrace: {ex.StackTrace}");
+            Helpers.LoggerHelper.GeraLog($"Erro ao trocar a cor do fundo do PopUP - StackTrace: {ex.StackTrace}");
         }
     }
 

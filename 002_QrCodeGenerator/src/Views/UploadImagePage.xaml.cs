@@ -1,6 +1,4 @@
 using QrCodeGenerator.Helpers;
-using QrCodeGenerator.PopUp;
-using QrCodeGenerator.ControlsMaui;
 using Microsoft.Maui.Storage;
 using SkiaSharp;
 using Microsoft.Maui.Controls.Shapes;

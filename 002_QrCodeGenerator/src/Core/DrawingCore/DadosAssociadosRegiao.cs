@@ -1,5 +1,3 @@
-using QrCodeGenerator.ConstrutorCampoTelaTotem;
-using QrCodeGenerator.Datasources;
 using QrCodeGenerator.Enumerates;
 using QrCodeGenerator.Interfaces;
 using SkiaSharp;

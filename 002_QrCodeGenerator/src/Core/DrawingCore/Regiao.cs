@@ -1,9 +1,6 @@
-using QrCodeGenerator.ConstrutorCampoTelaTotem;
-using QrCodeGenerator.Core.DrawingCore.Dependencias;
-using QrCodeGenerator.Datasources;
 using QrCodeGenerator.Enumerates;
 using QrCodeGenerator.Interfaces;
-using QrCodeGenerator.ModeloTemplate;
+using QrCodeGenerator.Helpers;
 using SkiaSharp;
 using System.ComponentModel;
 namespace QrCodeGenerator.Core.DrawingCore;

@@ -1,8 +1,6 @@
-using QrCodeGenerator.ConstrutorCampoTelaTotem;
-using QrCodeGenerator.Datasources;
 using QrCodeGenerator.Enumerates;
 using QrCodeGenerator.Interfaces;
-using QrCodeGenerator.ModeloTemplate;
+using QrCodeGenerator.Helpers;
 using SkiaSharp;
 
 namespace QrCodeGenerator.Core.DrawingCore;

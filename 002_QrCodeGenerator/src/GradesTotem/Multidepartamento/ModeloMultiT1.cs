@@ -1,11 +1,6 @@
 using CommunityToolkit.Maui.Layouts;
 using Newtonsoft.Json;
-using QrCodeGenerator.Database;
-using QrCodeGenerator.Extensions;
 using QrCodeGenerator.Helpers;
-using QrCodeGenerator.Models;
-using QrCodeGenerator.Models.DTO;
-using QrCodeGenerator.Servicos;
 using QrCodeGenerator.Views;
 using System.Linq;
 

@@ -1,12 +1,7 @@
 using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Layouts;
 using Newtonsoft.Json;
-using QrCodeGenerator.Database;
-using QrCodeGenerator.Extensions;
 using QrCodeGenerator.Helpers;
-using QrCodeGenerator.Models;
-using QrCodeGenerator.Models.DTO;
-using QrCodeGenerator.Servicos;
 using QrCodeGenerator.Views;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using QrCodeGenerator.GradesTotem.SharedModels;
 using QrCodeGenerator.Helpers;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using QrCodeGenerator.ConfiguracoesLayout;
-using QrCodeGenerator.Resources.Fonts;
 using System;
 
 namespace QrCodeGenerator.Views.Help;

@@ -1,0 +1,7 @@
+namespace QrCodeGenerator.Enumerates
+{
+    public enum EnumTipoEnvioSenha
+    {
+        PorDalvitixPlayer = 0
+    }
+}

@@ -1,0 +1,8 @@
+namespace QrCodeGenerator.Enumerates
+{
+    public enum EnumTipoTemporizacaoQRCode
+    {
+        Default = 0,
+        Tempo = 1
+    }
+}

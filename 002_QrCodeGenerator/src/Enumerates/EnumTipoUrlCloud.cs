@@ -1,0 +1,9 @@
+namespace QrCodeGenerator.Enumerates
+{
+    public enum EnumTipoUrlCloud
+    {
+        Producao = 0,
+        Desenvolvimento = 1,
+        Homolog = 2
+    }
+}

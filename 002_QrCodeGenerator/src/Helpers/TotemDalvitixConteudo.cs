@@ -1,0 +1,6 @@
+namespace QrCodeGenerator.Helpers
+{
+    public class TotemDalvitixConteudo
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace QrCodeGenerator.Model
+{
+    public class OpcoesAgendamento
+    {
+    }
+}
