@@ -99,7 +99,9 @@ namespace QrCodeGenerator
             {
                 string solicita = CONSTANTES.ASSINATURA_XERIF_UDP + CONSTANTES.CARACTERE_NULO + CONSTANTES.ASSINATURA_TSCAN_UDP;
                 var bytes = System.Text.Encoding.ASCII.GetBytes(solicita);
-                socketUdp.Send(bytes, bytes.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, CONSTANTES.PORTA_TSCAN));
+                // Destino da descoberta: TOTEM_DESCOBERTA_UDP ("ip" ou "ip:porta"), por padrão o broadcast.
+                var destino = IPEndPoint.Parse(Environment.GetEnvironmentVariable("TOTEM_DESCOBERTA_UDP") ?? "255.255.255.255");
+                socketUdp.Send(bytes, bytes.Length, new System.Net.IPEndPoint(destino.Address, destino.Port == 0 ? CONSTANTES.PORTA_TSCAN : destino.Port));
             }
             catch (Exception ex)
             {
