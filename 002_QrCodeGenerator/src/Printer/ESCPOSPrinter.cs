@@ -27,7 +27,7 @@ namespace QrCodeGenerator.Printer
         protected bool? _Conectado = null;
         private SerialPrinter _serialPrinter;
         private ImmediateNetworkPrinter _networkPrinter;
-        private ConfiguracaoModel _configuracao;
+        protected ConfiguracaoModel _configuracao;
         private EPSON _epson;
 
         #endregion
@@ -164,7 +164,7 @@ namespace QrCodeGenerator.Printer
             bool retorno = false;
 
             int existe = -1;
-            if (_networkPrinter != null && _serialPrinter != null)
+            if (_networkPrinter != null || _serialPrinter != null)
             {
                 existe = 0;
             }
@@ -531,7 +531,7 @@ namespace QrCodeGenerator.Printer
         /// <summary>
         /// Atualizas the banco.
         /// </summary>
-        private async Task AtualizaBanco()
+        protected virtual async Task AtualizaBanco()
         {
             _configuracao = await new DbConfiguracaoDAO().ObtemConfiguracaoAsync();
         }

@@ -49,11 +49,11 @@ namespace QrCodeGenerator.Printer
         {
             if (Environment.Is64BitOperatingSystem)
             {
-                NativeLibrary.Load("lib\\x64\\E1_Impressora01.dll");
+                NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, "lib", "x64", "E1_Impressora01.dll"));
             }
             else
             {
-                NativeLibrary.Load("lib\\x86\\E1_Impressora01.dll");
+                NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, "lib", "x86", "E1_Impressora01.dll"));
             }
 
             _getStatus = true;
@@ -105,7 +105,7 @@ namespace QrCodeGenerator.Printer
                 int timeout = 50;
                 DateTime dtUltimaLeitura = DateTime.MinValue;
 
-                while (_Conectado == true && _threadGetMensagem)
+                while (_Conectado != false && _threadGetMensagem)
                 {
                     #region Status da impressora
 
@@ -114,8 +114,8 @@ namespace QrCodeGenerator.Printer
                         if (DateTime.Now.Subtract(dtUltimaLeitura).TotalMilliseconds >= 1500)
                         {
                             dtUltimaLeitura = DateTime.Now;
-                            _termica = StatusImpressora(2);
-                            _termica = StatusImpressora(3);
+                            _printerStatusTampa = StatusImpressora(2);
+                            _printerStatusPapel = StatusImpressora(3);
 
                             try
                             {
@@ -140,6 +140,7 @@ namespace QrCodeGenerator.Printer
                 LoggerHelper.GeraLog($"Não foi possivel se conectar ao impressor -  StackTrace: {ex.StackTrace}");
             }
 
+            _threadGetMensagem = false;
             LoggerHelper.GeraLog($"Fechando ElginI9");
         }
 
@@ -214,6 +215,7 @@ namespace QrCodeGenerator.Printer
             if (await VerifyConnection())
             {
                 _termica = FechaConexaoImpressora();
+                _threadGetMensagem = false;
             }
         }
 
