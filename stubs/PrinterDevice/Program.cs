@@ -6,7 +6,7 @@ using PrinterDevice;
 var dispositivos = new List<DispositivoImpressora>();
 foreach (var a in args)
 {
-    var d = new DispositivoImpressora(linha => Console.WriteLine(linha));
+    var d = new DispositivoImpressora(linha => Console.WriteLine($"{a}| {linha}"));
     if (a == "pty") Console.WriteLine($"[pty {d.StartPty()}]");
     else { d.Start(int.Parse(a)); Console.WriteLine($"[porta {a}]"); }
     dispositivos.Add(d);

@@ -123,15 +123,12 @@ namespace QrCodeGenerator.Printer
                     }
                 }
             }
-            catch (OperationCanceledException) { }
-            catch (Exception ex)
+            catch (Exception ex) when (!token.IsCancellationRequested)
             {
                 LoggerHelper.GeraLog($"Impressora Bluetooth desconectada - Erro {ex.Message}");
-                if (stream == bluetoothStream)
-                {
-                    Desconecta();
-                }
+                Desconecta();
             }
+            catch (Exception) { }
         }
 
         private async Task ConsultaStatus(Stream stream, CancellationToken token)
