@@ -13,12 +13,13 @@ public static class MauiProgram
     {
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<App>();
+        builder.ConfigureMopups();
         builder.UseMauiCommunityToolkit().UseMauiApp<App>();
         builder
            .UseMauiApp<App>()
            .ConfigureFonts(fonts =>
            {
-               fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
+               fonts.AddFont("OpenSans-Regular.ttf", "Open Sans");
                fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
            });
         builder.ConfigureLifecycleEvents(events =>
