@@ -40,12 +40,13 @@ public partial class MopupsMenuSenha : PopupPage
             }
         }
         ConfiguraVariaveisGrid(gridPrincipal, gridQrCode, gridImprimeQrCode, gridEspera, gridFalha, imagemQrCode, lbMensagemQrCode, lbMensagemSenha, codigoDepartamento);
+        _layoutMeio = layoutMeio;
     }
 
     protected override void OnAppearing()
     {
         base.OnAppearing();
-        Grid grid = GridPreferencialDefault.Instancia.MontaSenhaPreferencial(gridSenha, _gridQrCode, _gridImprimeQrCode, _gridEspera, _gridFalha, _imagemQrCode, _lbMensagemQrCode, _lbMensagemSenha, _layoutMeio, true, _codigoDepartamento, this);
+        Grid grid = GridPreferencialDefault.Instancia.MontaSenhaPreferencial(_gridPrincipal, _gridQrCode, _gridImprimeQrCode, _gridEspera, _gridFalha, _imagemQrCode, _lbMensagemQrCode, _lbMensagemSenha, _layoutMeio, true, _codigoDepartamento, this);
         gridSenha.IsVisible = true;
         gridSenha.Children.Clear();
         

@@ -144,7 +144,7 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
         {
             _posicaoLista++;
 
-            if (_posicaoLista > _quantidadeDepartamentos)
+            if (_posicaoLista >= _quantidadeDepartamentos)
             {
                 _posicaoLista = 0;
             }
@@ -158,7 +158,7 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
 
             if (_posicaoLista < 0)
             {
-                _posicaoLista = _quantidadeDepartamentos;
+                _posicaoLista = _quantidadeDepartamentos - 1;
             }
 
             listaDepartamentos.ScrollTo(_posicaoLista, -1, ScrollToPosition.Start, true);

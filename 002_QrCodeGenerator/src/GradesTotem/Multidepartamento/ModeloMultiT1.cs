@@ -106,7 +106,7 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
                 var seta = CriaSeta(90, alturaDisplay, larguraDisplay);
                 seta.Margin = new Thickness(0, 0, 0, 40);
                 gridMultiDepartamento.SetRow(seta, 1);
-                gridMultiDepartamento.SetColumn(seta, 2);
+                gridMultiDepartamento.SetColumn(seta, 1);
                 gridMultiDepartamento.Children.Add(seta);
                 labelMultidepartamentos.Margin = new Thickness(0, 0, 0, 10);
                 linhaValor = 2;
@@ -119,7 +119,7 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
             gridMultiDepartamento.SetColumn(_framePublicitario, 0);
             gridMultiDepartamento.Children.Add(_framePublicitario);
             gridMultiDepartamento.SetRow(layoutSelecao, linhaValor);
-            gridMultiDepartamento.SetColumn(layoutSelecao, 2);
+            gridMultiDepartamento.SetColumn(layoutSelecao, 1);
             gridMultiDepartamento.Children.Add(layoutSelecao);
 
             ConfiguraVariaveisGrid(gridPrincipal, gridQrCode, gridImprimeQrCode, gridEspera, gridFalha, imagemQrCode, lbMensagemQrCode,
