@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using QrCodeGenerator.Enumerates;
 using Toledo.Componentes;
 
 namespace DalvitixServer;
@@ -35,9 +36,10 @@ public record MensagemTcp(string Remetente, string Opcode, byte[] Dados, DateTim
 
 public class ServidorDalvitix
 {
-    // Values of QrCodeGenerator.Enumerates.EnumOpCodeComunicacaoTotem.
-    public const int OP_KEEP_ALIVE = 1, OP_LOG_CLEAR = 2;
+    public static readonly string OP_KEEP_ALIVE = Op(EnumOpCodeComunicacaoTotem.KeepAlive), OP_LOG_CLEAR = Op(EnumOpCodeComunicacaoTotem.LogClear);
     public const string IP = "127.0.0.1", NOME_DESCOBERTA = "MITMANAGER";
+
+    private static string Op(EnumOpCodeComunicacaoTotem op) => ((int)op).ToString("00");
 
     public DadosLoja Loja { get; }
     public int PortaHttp { get; private set; }
@@ -65,7 +67,7 @@ public class ServidorDalvitix
 
     public List<string> LogsRecebidos { get { lock (_trava) return [.. _logs]; } }
     public List<MensagemTcp> MensagensTcp { get { lock (_trava) return [.. _mensagensTcp]; } }
-    public List<MensagemTcp> KeepAlives => MensagensTcp.Where(m => m.Opcode == OP_KEEP_ALIVE.ToString("00")).ToList();
+    public List<MensagemTcp> KeepAlives => MensagensTcp.Where(m => m.Opcode == OP_KEEP_ALIVE).ToList();
     public List<SenhaEmitida> SenhasEmitidas { get { lock (_trava) return [.. _senhas]; } }
     public TotemRegistrado Totem(string guid) { lock (_trava) return _totens.GetValueOrDefault(guid ?? ""); }
     public int TotensConectados { get { lock (_trava) return _conexoes.Count; } }
@@ -105,7 +107,7 @@ public class ServidorDalvitix
             foreach (var (cliente, protocolo) in _conexoes)
             {
                 byte[] buffer = new byte[100];
-                protocolo.OpCode = OP_LOG_CLEAR.ToString("00");
+                protocolo.OpCode = OP_LOG_CLEAR;
                 int tamanho = protocolo.GeraMensagem([], ref buffer);
                 try { cliente.GetStream().Write(buffer, 0, tamanho); enviados++; } catch (Exception) { }
             }
@@ -130,7 +132,7 @@ public class ServidorDalvitix
         protocolo.OnMensagemPTOLValida += (s, e) =>
         {
             lock (_trava) _mensagensTcp.Add(new MensagemTcp(remetente, e.Opcode, e.Dados, DateTime.Now));
-            Saida(e.Opcode == OP_KEEP_ALIVE.ToString("00") ? $"TCP keep-alive de {remetente}"
+            Saida(e.Opcode == OP_KEEP_ALIVE ? $"TCP keep-alive de {remetente}"
                 : $"TCP opcode {e.Opcode} de {remetente}: {Encoding.Latin1.GetString(e.Dados)}");
         };
         lock (_trava) _conexoes.Add((cliente, protocolo));
@@ -294,7 +296,7 @@ public class ServidorDalvitix
     private object Senha(string erro, string codigo, string tipo)
     {
         int.TryParse(codigo, out int cod);
-        if (!int.TryParse(tipo, out int tipoAtendimento) || tipoAtendimento < 0 || tipoAtendimento > 2) erro ??= $"Tipo de atendimento '{tipo}' inválido.";
+        if (!int.TryParse(tipo, out int tipoAtendimento) || !Enum.IsDefined((EnumTipoAtendimento)tipoAtendimento)) erro ??= $"Tipo de atendimento '{tipo}' inválido.";
         if (!Loja.Departamentos.Any(d => d.Codigo.ToString() == codigo)) erro ??= $"Código associado '{codigo}' não encontrado na loja.";
         if (erro != null) return new { sucesso = false, erro };
 
@@ -307,7 +309,7 @@ public class ServidorDalvitix
             _senhas.Add(senha);
         }
         string assinatura = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes($"{Loja.NomeLoja}|{senha.Senha}|{senha.Guid}")))[..16];
-        return new { sucesso = true, erro = (string)null, senha = senha.Senha, dataHora = senha.DataHora, urlGerada = "urlDALVITIX", assinatura, guid = senha.Guid };
+        return new { sucesso = true, erro = (string)null, senha = senha.Senha, dataHora = senha.DataHora, urlGerada = EnumUrlGerada.urlDALVITIX.ToString(), assinatura, guid = senha.Guid };
     }
 
     private object RecebeLogs(string erro, string guid, string logs)
