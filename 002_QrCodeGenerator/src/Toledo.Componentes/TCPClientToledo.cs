@@ -31,8 +31,12 @@ namespace Toledo.Componentes
             {
                 Fecha();
                 _fechando = false;
-                if (UsePing && new Ping().Send(IP, TIMEOUT_CONEXAO).Status != IPStatus.Success)
-                    throw new SocketException((int)SocketError.HostUnreachable);
+                if (UsePing)
+                {
+                    using var ping = new Ping();
+                    if (ping.Send(IP, TIMEOUT_CONEXAO).Status != IPStatus.Success)
+                        throw new SocketException((int)SocketError.HostUnreachable);
+                }
 
                 var cliente = new TcpClient { NoDelay = true };
                 if (!cliente.ConnectAsync(IP, Porta).Wait(TIMEOUT_CONEXAO))
