@@ -191,7 +191,7 @@ public class ServidorDalvitix
                 int tamanho = linhas.Where(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
                     .Select(l => int.Parse(l[15..].Trim())).FirstOrDefault();
                 byte[] corpo = new byte[tamanho];
-                for (int lidos = 0; lidos < tamanho;) lidos += await stream.ReadAsync(corpo.AsMemory(lidos));
+                for (int lidos = 0, n = 1; lidos < tamanho && n > 0;) lidos += n = await stream.ReadAsync(corpo.AsMemory(lidos));
 
                 string alvo = pedido[1], rota = alvo.Split('?')[0].Trim('/');
                 var (status, resposta) = Responde(rota[(rota.LastIndexOf('/') + 1)..], Consulta(alvo), Encoding.UTF8.GetString(corpo));
