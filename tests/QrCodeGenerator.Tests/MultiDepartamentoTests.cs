@@ -28,7 +28,11 @@ public class MultiDepartamentoTests : IDisposable
     private readonly CancellationTokenSource _fim = new();
     private ServidorDalvitix _servidor;
 
-    public MultiDepartamentoTests() => new Thread(() => Dispatcher.Main.Run(_fim.Token)) { IsBackground = true }.Start();
+    public MultiDepartamentoTests()
+    {
+        new Thread(() => Dispatcher.Main.Run(_fim.Token)) { IsBackground = true }.Start();
+        SpinWait.SpinUntil(() => Dispatcher.Main.IsDispatchRequired, 2000);
+    }
 
     public void Dispose() { _servidor?.Stop(); _fim.Cancel(); }
 
