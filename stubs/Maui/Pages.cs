@@ -142,7 +142,11 @@ namespace Microsoft.Maui.Controls
         ShellContent _atual;
         public ShellSection() { Items = new ElementCollection<ShellContent>(this); }
         public IList<ShellContent> Items { get; }
-        public ShellContent CurrentItem { get => _atual ?? Items.FirstOrDefault(); set => _atual = value; }
+        public ShellContent CurrentItem
+        {
+            get => _atual ?? Items.FirstOrDefault();
+            set { _atual = value; if (IsLoaded) value?.Pagina?.SendAppearing(); }
+        }
         public override IEnumerable<Element> LogicalChildren => Items;
     }
     public class Tab : ShellSection { }
@@ -165,6 +169,7 @@ namespace Microsoft.Maui.Controls
         public override IEnumerable<Element> LogicalChildren => Items;
         public override Page PaginaAtual => CurrentItem?.Items.FirstOrDefault()?.CurrentItem?.Pagina ?? this;
         public FlyoutBehavior FlyoutBehavior { get; set; }
+        protected override void OnAppearing() { if (PaginaAtual != this) PaginaAtual.SendAppearing(); }
         public static void SetNavBarIsVisible(BindableObject o, bool v) { if (o is Element e) e.Anexas["NavBarIsVisible"] = v; }
         public static bool GetNavBarIsVisible(BindableObject o) => o is not Element e || !e.Anexas.TryGetValue("NavBarIsVisible", out var v) || (bool)v;
         public static void SetFlyoutBehavior(BindableObject o, FlyoutBehavior v) { if (o is Shell s) s.FlyoutBehavior = v; }

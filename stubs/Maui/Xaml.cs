@@ -94,7 +94,7 @@ namespace Microsoft.Maui.Controls.Xaml
             lock (Cache)
             {
                 if (Cache.TryGetValue(uri + "|" + nome, out var t)) return t;
-                var asms = AppDomain.CurrentDomain.GetAssemblies().Prepend(raiz.GetType().Assembly).Prepend(typeof(Element).Assembly);
+                var asms = AppDomain.CurrentDomain.GetAssemblies().Prepend(raiz.GetType().Assembly).Prepend(typeof(Color).Assembly).Prepend(typeof(Element).Assembly);
                 t = (from ns in Namespaces(uri) from a in asms select a.GetType(ns + "." + nome)).FirstOrDefault(x => x != null)
                     ?? throw new XamlParseException($"Type {nome} not found in {uri}");
                 return Cache[uri + "|" + nome] = t;
