@@ -1,0 +1,9 @@
+namespace QrCodeGenerator.Views;
+
+public partial class ConfigPage : ContentPage
+{
+    public ConfigPage()
+    {
+        InitializeComponent();
+    }
+}
