@@ -25,26 +25,25 @@ DeviceDisplay.MainDisplayInfo = Tela(largura, altura);
 
 IApplication app = null;
 var fim = new CancellationTokenSource();
-Dispatcher.Main.Dispatch(() =>
+Dispatcher.Main.Run(fim.Token, () =>
 {
     app = (IApplication)QrCodeGenerator.MauiProgram.CreateMauiApp().Services.GetService(typeof(IApplication));
     app.CreateWindow(null);
-});
-new Thread(() =>
-{
-    string linha;
-    while ((linha = Console.ReadLine()) != null && linha.Trim() != "quit")
+    new Thread(() =>
     {
-        var partes = linha.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-        if (partes.Length == 0) continue;
-        if (partes[0] == "wait") { Thread.Sleep(int.Parse(partes[1])); continue; }
-        try { Console.Write(MainThread.InvokeOnMainThreadAsync(() => Executa(partes)).Result); }
-        catch (Exception ex) { Console.WriteLine($"? {ex.GetBaseException().Message}"); }
-        Console.Out.Flush();
-    }
-    fim.Cancel();
-}) { IsBackground = true }.Start();
-Dispatcher.Main.Run(fim.Token);
+        string linha;
+        while ((linha = Console.ReadLine()) != null && linha.Trim() != "quit")
+        {
+            var partes = linha.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (partes.Length == 0) continue;
+            if (partes[0] == "wait") { Thread.Sleep(int.Parse(partes[1])); continue; }
+            try { Console.Write(MainThread.InvokeOnMainThreadAsync(() => Executa(partes)).Result); }
+            catch (Exception ex) { Console.WriteLine($"? {ex.GetBaseException().Message}"); }
+            Console.Out.Flush();
+        }
+        fim.Cancel();
+    }) { IsBackground = true }.Start();
+});
 return 0;
 
 static DisplayInfo Tela(double w, double h) =>

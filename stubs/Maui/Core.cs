@@ -78,10 +78,12 @@ namespace Microsoft.Maui.Dispatching
         public bool DispatchDelayed(TimeSpan delay, Action action) { _ = Task.Delay(delay).ContinueWith(_ => Dispatch(action)); return true; }
         public static IDispatcher GetForCurrentThread() => Main;
 
-        public void Run(CancellationToken token)
+        // Makes the calling thread the main thread, runs `inicio` on it, then the queued work until the token ends.
+        public void Run(CancellationToken token, Action inicio = null)
         {
             _threadId = Environment.CurrentManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(new Contexto(this));
+            if (inicio != null) Dispatch(inicio);
             try
             {
                 foreach (var acao in _fila.GetConsumingEnumerable(token))
