@@ -14,7 +14,6 @@ using System.Collections.Immutable;
 using System.Reflection.PortableExecutable;
 using System.Diagnostics;
 using CommunityToolkit.Maui.Core.Extensions;
-using TBR.Componentes.Extensions;
 
 namespace QrCodeGenerator.Printer
 {

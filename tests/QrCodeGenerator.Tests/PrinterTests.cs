@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using Microsoft.Maui.Storage;
+using PrinterDevice;
+using QrCodeGenerator.DAO;
+using QrCodeGenerator.Enumerates;
+using QrCodeGenerator.Helpers;
+using QrCodeGenerator.Model;
+using QrCodeGenerator.Printer;
+using Xunit;
+
+namespace QrCodeGenerator.Tests;
+
+// Each printing path: PrinterSelector picks the printer class, the printer prints a ticket, the printer
+// stand-in (stubs/PrinterDevice) decodes what it received.
+[Collection("Impressoras")]
+public class PrinterTests
+{
+    [DllImport("libc")] static extern int setenv(string nome, string valor, int sobrescreve);
+
+    const string Url = "http://127.0.0.1:5000/qr?senha=P042";
+
+    static void Ajuste(string nome, string valor)
+    {
+        Environment.SetEnvironmentVariable(nome, valor);
+        setenv(nome, valor ?? "", 1); // o stand-in nativo (Elgin E1) lê o ambiente do processo
+    }
+
+    static async Task<ConfiguracaoModel> Configura(Action<ConfiguracaoModel> ajusta)
+    {
+        var cm = new ConfiguracaoModel
+        {
+            ImpressaoHabilitada = true, Cabecalho1Habilitado = true, Cabecalho1Texto = "LOJA CENTRO",
+            Cabecalho2Habilitado = true, Cabecalho2Texto = "Bem-vindo", DataHoraHabilitado = true,
+            ExibeTipoAtendimentoHabilitado = true, TextoAtendimentoPreferencial = "Preferencial", QrCodeHabilitado = true,
+            IPRedeESCPOS = "127.0.0.1",
+        };
+        ajusta(cm);
+        VariaveisShared.ConfiguracaoModel = cm;
+        VariaveisShared.TipoAtendimento = EnumTipoAtendimento.Preferencial;
+        Directory.CreateDirectory(FileSystem.AppDataDirectory);
+        await new DbConfiguracaoDAO().SaveConfiguracaoAsync(cm);
+        return cm;
+    }
+
+    static async Task<string> Espera(DispositivoImpressora d, string fim)
+    {
+        for (int i = 0; i < 100 && !d.Texto.Contains(fim); i++) await Task.Delay(50);
+        return d.Texto;
+    }
+
+    [Theory]
+    [InlineData(EnumTipoImpressora.ESC_POS, "rede")]
+    [InlineData(EnumTipoImpressora.ESC_POS, "serial")]
+    [InlineData(EnumTipoImpressora.ESC_POS_USB, "usb")]
+    [InlineData(EnumTipoImpressora.ESC_POS_Bluetooth, "bt")]
+    [InlineData(EnumTipoImpressora.HoneywellRP4B, "bt")]
+    [InlineData(EnumTipoImpressora.PDV_Prix_Single, "fila")]
+    [InlineData(EnumTipoImpressora.ElginI9, "e1")]
+    public async Task ImprimeSenhaNaImpressora(EnumTipoImpressora tipo, string caminho)
+    {
+        var d = new DispositivoImpressora();
+        d.Start();
+        string pty = caminho is "serial" or "usb" ? d.StartPty() : null;
+        Ajuste("TOTEM_USB_PRINTERS", $"TP80BE={d.Porta}");
+        Ajuste("TOTEM_BT_PAIRED", $"Outra=1;Caixa HoneyWell RP4B={d.Porta};Balcao={d.Porta}");
+        Ajuste("TOTEM_E1_TARGET", d.Porta.ToString());
+        await Configura(c =>
+        {
+            c.TipoImpressora = tipo;
+            c.PortaRedeESCPOS = d.Porta;
+            c.TipoConexaoESCPOS = caminho == "serial" ? EnumTipoConexaoESCPOS.Serial : EnumTipoConexaoESCPOS.Rede;
+            c.NomePortaCOMESCPOS = pty;
+            c.NomeImpressoraEscPos = pty;
+            c.NomeImpressoraBluetooth = tipo == EnumTipoImpressora.ESC_POS_Bluetooth ? "Balcao" : "";
+        });
+
+        using var printer = await PrinterSelector.GetPrinter(tipo, habilitaImpressao: true);
+        Assert.Equal(tipo is EnumTipoImpressora.ESC_POS_Bluetooth or EnumTipoImpressora.HoneywellRP4B, PrinterSelector.VerifyPrinterBluetooth(tipo));
+        Assert.True(await printer.Connect());
+        d.Limpa();
+        await printer.PrintSenhaAlnolorBrasil("P042", Url, "11/12/2026 10:30");
+
+        var linhas = (await Espera(d, "[QR] " + Url)).Split('\n').Where(l => l.Trim().Length > 0).ToList();
+        int Pos(string t) => linhas.FindIndex(l => l.Contains(t));
+        var esperado = new List<string> { "LOJA CENTRO", "Bem-vindo", "11/12/2026 10:30", "P042", "Preferencial", "[QR] " + Url };
+        if (tipo == EnumTipoImpressora.HoneywellRP4B) esperado.Remove("11/12/2026 10:30"); // a etiqueta não traz a data
+        Assert.All(esperado, t => Assert.True(Pos(t) >= 0, $"'{t}' não impresso em:\n{d.Texto}"));
+        Assert.Equal(esperado, esperado.OrderBy(Pos).ToList());
+        d.Stop();
+    }
+
+    [Fact]
+    public async Task ImpressoraNaoConectadaOuNaoEncontrada()
+    {
+        var d = new DispositivoImpressora();
+        d.Start();
+        int fechada = d.Porta;
+        d.Stop();
+        Ajuste("TOTEM_USB_PRINTERS", $"TP80BE={fechada}");
+        Ajuste("TOTEM_BT_PAIRED", $"Balcao={fechada}");
+        await Configura(c => { c.PortaRedeESCPOS = fechada; c.NomeImpressoraBluetooth = "Balcao"; });
+
+        foreach (var tipo in new[] { EnumTipoImpressora.ESC_POS, EnumTipoImpressora.PDV_Prix_Single })
+        {
+            var printer = await PrinterSelector.GetPrinter(tipo, habilitaImpressao: true);
+            Assert.False(await printer.VerifyConnection());
+        }
+
+        var avisos = new List<string>();
+        var bt = (TotemPrinterBluetooth)await PrinterSelector.GetPrinter(EnumTipoImpressora.ESC_POS_Bluetooth, habilitaImpressao: true);
+        bt.OnImpressoraBluetoothNaoConectada += a => avisos.Add(a.ImpressoraNaoEncontrada);
+        bt.OnImpressoraBluetoothNaoEncontrada += a => avisos.Add(a.ImpressoraNaoEncontrada);
+        Assert.False(await bt.Connect());
+        VariaveisShared.ConfiguracaoModel.NomeImpressoraBluetooth = "Sem par";
+        Assert.False(await bt.VerifyConnection());
+        Assert.Equal(new[] { "A impressora Balcao não está conectada!", "Sem par" }, avisos);
+
+        Ajuste("TOTEM_BT_PAIRED", null);
+        PrinterSelector.OnImpressoraBluetoothNaoEncontrada += a => avisos.Add(a.ImpressoraNaoEncontrada);
+        Assert.Null(await PrinterSelector.GetPrinter(EnumTipoImpressora.HoneywellRP4B, habilitaImpressao: true));
+        Assert.Equal("Honeywell RP4B", avisos.Last());
+        Assert.Null(await PrinterSelector.GetPrinter(EnumTipoImpressora.FujitsuFTP62HWSL001, habilitaImpressao: true));
+    }
+}
