@@ -23,7 +23,6 @@ using InTheHand.Net;
 using Microsoft.Maui.ApplicationModel;
 using QrCodeGenerator.ConfiguracoesLayout;
 using System.Net.NetworkInformation;
-using InTheHand.Devices.Radios;
 
 namespace QrCodeGenerator;
 
