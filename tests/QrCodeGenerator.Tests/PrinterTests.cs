@@ -3,7 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Dispatching;
+using Mopups.Services;
+using QrCodeGenerator.MopupsTotem;
 using Microsoft.Maui.Storage;
 using PrinterDevice;
 using QrCodeGenerator.DAO;
@@ -102,8 +107,7 @@ public class PrinterTests
         int fechada = d.Porta;
         d.Stop();
         Ajuste("TOTEM_USB_PRINTERS", $"TP80BE={fechada}");
-        Ajuste("TOTEM_BT_PAIRED", $"Balcao={fechada}");
-        await Configura(c => { c.PortaRedeESCPOS = fechada; c.NomeImpressoraBluetooth = "Balcao"; });
+        await Configura(c => c.PortaRedeESCPOS = fechada);
 
         foreach (var tipo in new[] { EnumTipoImpressora.ESC_POS, EnumTipoImpressora.PDV_Prix_Single })
         {
@@ -112,18 +116,41 @@ public class PrinterTests
         }
 
         var avisos = new List<string>();
-        var bt = (TotemPrinterBluetooth)await PrinterSelector.GetPrinter(EnumTipoImpressora.ESC_POS_Bluetooth, habilitaImpressao: true);
-        bt.OnImpressoraBluetoothNaoConectada += a => avisos.Add(a.ImpressoraNaoEncontrada);
-        bt.OnImpressoraBluetoothNaoEncontrada += a => avisos.Add(a.ImpressoraNaoEncontrada);
-        Assert.False(await bt.Connect());
-        VariaveisShared.ConfiguracaoModel.NomeImpressoraBluetooth = "Sem par";
-        Assert.False(await bt.VerifyConnection());
-        Assert.Equal(new[] { "A impressora Balcao não está conectada!", "Sem par" }, avisos);
-
-        Ajuste("TOTEM_BT_PAIRED", null);
+        Ajuste("TOTEM_BT_PAIRED", null); // sem rádio Bluetooth
         PrinterSelector.OnImpressoraBluetoothNaoEncontrada += a => avisos.Add(a.ImpressoraNaoEncontrada);
         Assert.Null(await PrinterSelector.GetPrinter(EnumTipoImpressora.HoneywellRP4B, habilitaImpressao: true));
         Assert.Equal("Honeywell RP4B", avisos.Last());
         Assert.Null(await PrinterSelector.GetPrinter(EnumTipoImpressora.FujitsuFTP62HWSL001, habilitaImpressao: true));
+    }
+
+    // J8: MetodosShared.VerificarImpressor warns with a popup when the Bluetooth printer is not connected / not found.
+    [Fact]
+    public async Task AvisoNaTelaQuandoImpressoraBluetoothFalha()
+    {
+        using var fim = new CancellationTokenSource();
+        new Thread(() => Dispatcher.Main.Run(fim.Token)) { IsBackground = true }.Start();
+        Application.Current ??= new Application();
+        Application.Current.Resources.TryAdd("Primary", Microsoft.Maui.Graphics.Color.FromArgb("#005190")); // App.xaml
+        var d = new DispositivoImpressora();
+        d.Start();
+        d.Stop();
+        Ajuste("TOTEM_BT_PAIRED", $"Balcao={d.Porta}");
+        var cm = await Configura(c => { c.TipoImpressora = EnumTipoImpressora.ESC_POS_Bluetooth; c.NomeImpressoraBluetooth = "Balcao"; });
+        DbConfiguracaoDAO.Configuracao = cm;
+
+        async Task<string> Aviso()
+        {
+            await MopupService.Instance.PopAllAsync();
+            VariaveisShared.PrinterVerificada = false;
+            MetodosShared.VerificarImpressor();
+            for (int i = 0; i < 100 && MopupService.Instance.PopupStack.Count == 0; i++) await Task.Delay(50);
+            return MopupService.Instance.PopupStack.OfType<MopupsDalvitixMensagem>().Single().FindByName<Label>("lbMensagem").Text;
+        }
+
+        Assert.Equal("A impressora Balcao não está conectada!", await Aviso());
+        cm.NomeImpressoraBluetooth = "Sem par";
+        Assert.Equal("Sem par, favor configurar um dispositivo na tela de configuração!", await Aviso());
+        await MopupService.Instance.PopAllAsync();
+        fim.Cancel();
     }
 }
