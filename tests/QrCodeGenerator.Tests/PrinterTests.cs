@@ -74,9 +74,17 @@ public class PrinterTests
         Ajuste("TOTEM_USB_PRINTERS", $"TP80BE={d.Porta}");
         Ajuste("TOTEM_BT_PAIRED", $"Outra=1;Caixa HoneyWell RP4B={d.Porta};Balcao={d.Porta}");
         Ajuste("TOTEM_E1_TARGET", d.Porta.ToString());
+        var logo = Path.Combine(Path.GetTempPath(), "totem-logo.png");
+        using (var bmp = new SkiaSharp.SKBitmap(16, 8))
+        {
+            bmp.Erase(SkiaSharp.SKColors.Black);
+            File.WriteAllBytes(logo, bmp.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray());
+        }
         await Configura(c =>
         {
             c.TipoImpressora = tipo;
+            c.ImprimirLogotipo = true;
+            c.CaminhoImagemLogotipo = logo;
             c.PortaRedeESCPOS = d.Porta;
             c.TipoConexaoESCPOS = caminho == "serial" ? EnumTipoConexaoESCPOS.Serial : EnumTipoConexaoESCPOS.Rede;
             c.NomePortaCOMESCPOS = pty;
@@ -94,6 +102,7 @@ public class PrinterTests
         int Pos(string t) => linhas.FindIndex(l => l.Contains(t));
         var esperado = new List<string> { "LOJA CENTRO", "Bem-vindo", "11/12/2026 10:30", "P042", "Preferencial", "[QR] " + Url };
         if (tipo == EnumTipoImpressora.HoneywellRP4B) esperado.Remove("11/12/2026 10:30"); // a etiqueta não traz a data
+        if (tipo is EnumTipoImpressora.ESC_POS or EnumTipoImpressora.ESC_POS_USB) esperado.Insert(0, "[IMAGE 16x8]"); // logotipo
         Assert.All(esperado, t => Assert.True(Pos(t) >= 0, $"'{t}' não impresso em:\n{d.Texto}"));
         Assert.Equal(esperado, esperado.OrderBy(Pos).ToList());
         d.Stop();
