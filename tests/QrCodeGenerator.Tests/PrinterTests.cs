@@ -121,7 +121,8 @@ public class PrinterTests
         foreach (var tipo in new[] { EnumTipoImpressora.ESC_POS, EnumTipoImpressora.PDV_Prix_Single })
         {
             var printer = await PrinterSelector.GetPrinter(tipo, habilitaImpressao: true);
-            Assert.False(await printer.VerifyConnection());
+            Assert.False(await printer.Connect());
+            Assert.False(await printer.VerifyConnection()); // the check before each ticket
         }
 
         var avisos = new List<string>();

@@ -163,7 +163,7 @@ namespace QrCodeGenerator.Printer
             bool retorno = false;
 
             int existe = -1;
-            if (_networkPrinter != null || _serialPrinter != null)
+            if (_networkPrinter != null && _serialPrinter != null)
             {
                 existe = 0;
             }

@@ -45,6 +45,7 @@ internal class HistoneHK528 : TotemPrinter
             catch (Exception)
             {
                 verifyConection = false;
+                _printer = null;
             }
 
             if (_Conectado != verifyConection)
