@@ -139,9 +139,9 @@ public partial class ConfigPage : ContentPage
 
     #region Metodos
 
-    private static double LarguraPopup() => VariaveisShared.DALVITIXSizeHelper.LastWidht * 0.9;
+    private static double? LarguraPopup() => VariaveisShared.DALVITIXSizeHelper.LastWidht * 0.9;
 
-    private static double AlturaPopup() => VariaveisShared.DALVITIXSizeHelper.LastHeight / 2;
+    private static double? AlturaPopup() => VariaveisShared.DALVITIXSizeHelper.LastHeight / 2;
 
     private void PreencheLojas(List<string> lojas)
     {
@@ -181,8 +181,8 @@ public partial class ConfigPage : ContentPage
         swImprimirQrCodeClienteHabilitado.IsToggled = cm.ImprimirQrCodeClienteHabilitado;
         swImprimirLogotipo.IsToggled = cm.ImprimirLogotipo;
         lbLogotipo.Text = cm.CaminhoImagemLogotipo;
-        var bluetooth = new BluetoothClient().PairedDevices.Select(d => d.DeviceName).Prepend(cm.NomeImpressoraBluetooth).Distinct().ToList();
-        pkImpressoraBluetooth.ItemsSource = bluetooth;
+        using (var bluetooth = new BluetoothClient())
+            pkImpressoraBluetooth.ItemsSource = bluetooth.PairedDevices.Select(d => d.DeviceName).Prepend(cm.NomeImpressoraBluetooth).Distinct().ToList();
         pkImpressoraBluetooth.SelectedIndex = 0;
         PreenchePicker(pkTipoConexaoESCPOS, cm.TipoConexaoESCPOS);
         tbNomeImpressoraEscPos.Text = cm.NomeImpressoraEscPos;
