@@ -72,9 +72,8 @@ namespace Microsoft.Maui.Dispatching
         public static Dispatcher Main { get; } = new();
         readonly BlockingCollection<Action> _fila = new();
         int _threadId = -1;
-        public bool IsDispatchRequired => _threadId != -1 && Environment.CurrentManagedThreadId != _threadId;
-        // Before the host runs the loop (e.g. in tests) there is no main thread to wait for: the work runs at once.
-        public bool Dispatch(Action action) { if (_threadId == -1) action(); else _fila.Add(action); return true; }
+        public bool IsDispatchRequired => Environment.CurrentManagedThreadId != _threadId;
+        public bool Dispatch(Action action) { _fila.Add(action); return true; }
         public bool DispatchDelayed(TimeSpan delay, Action action) { _ = Task.Delay(delay).ContinueWith(_ => Dispatch(action)); return true; }
         public static IDispatcher GetForCurrentThread() => Main;
 
