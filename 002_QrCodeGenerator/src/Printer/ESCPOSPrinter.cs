@@ -14,7 +14,6 @@ using System.Collections.Immutable;
 using System.Reflection.PortableExecutable;
 using System.Diagnostics;
 using CommunityToolkit.Maui.Core.Extensions;
-using TBR.Componentes.Extensions;
 
 namespace QrCodeGenerator.Printer
 {
@@ -27,7 +26,7 @@ namespace QrCodeGenerator.Printer
         protected bool? _Conectado = null;
         private SerialPrinter _serialPrinter;
         private ImmediateNetworkPrinter _networkPrinter;
-        private ConfiguracaoModel _configuracao;
+        protected ConfiguracaoModel _configuracao;
         private EPSON _epson;
 
         #endregion
@@ -164,7 +163,7 @@ namespace QrCodeGenerator.Printer
             bool retorno = false;
 
             int existe = -1;
-            if (_networkPrinter != null && _serialPrinter != null)
+            if (_networkPrinter != null || _serialPrinter != null)
             {
                 existe = 0;
             }
@@ -531,7 +530,7 @@ namespace QrCodeGenerator.Printer
         /// <summary>
         /// Atualizas the banco.
         /// </summary>
-        private async Task AtualizaBanco()
+        protected virtual async Task AtualizaBanco()
         {
             _configuracao = await new DbConfiguracaoDAO().ObtemConfiguracaoAsync();
         }
