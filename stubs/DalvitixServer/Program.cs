@@ -21,4 +21,5 @@ while ((linha = Console.ReadLine()) != null && linha.Trim() != "quit")
         default: Console.WriteLine("comandos: logclear, status, quit"); break;
     }
 }
+if (linha == null) Thread.Sleep(Timeout.Infinite); // no stdin (started in the background): runs until it is ended
 servidor.Stop();
