@@ -17,12 +17,8 @@ using Xunit;
 
 namespace QrCodeGenerator.Tests;
 
-[CollectionDefinition("Totem multidepartamento", DisableParallelization = true)]
-public class TotemMultiDepartamento { }
-
 // J3/J4: MainPage builds the multi-department grid T1..T4 from the server stand-in (in process, free loopback ports);
 // a department tap opens MopupsMenuSenha, whose button asks the server for a ticket of that department.
-[Collection("Totem multidepartamento")]
 public class MultiDepartamentoTests : IDisposable
 {
     private readonly CancellationTokenSource _fim = new();
