@@ -25,6 +25,12 @@ namespace QrCodeGenerator.Printer
 
         public override Task<bool> Connect()
         {
+            return Conecta(avisa: true);
+        }
+
+        // Os avisos (eventos) saem só do Connect; a verificação antes de imprimir reconecta em silêncio.
+        private Task<bool> Conecta(bool avisa)
+        {
             Desconecta();
 
             string nome = VariaveisShared.ConfiguracaoModel.NomeImpressoraBluetooth;
@@ -42,7 +48,7 @@ namespace QrCodeGenerator.Printer
             {
                 LoggerHelper.GeraLog($"Impressora Bluetooth não encontrada: {nome}");
                 Desconecta();
-                OnImpressoraBluetoothNaoEncontrada?.Invoke(new ImpressoraNaoEncontradaEventArgs(string.IsNullOrEmpty(nome) ? "Impressora Bluetooth" : nome));
+                if (avisa) OnImpressoraBluetoothNaoEncontrada?.Invoke(new ImpressoraNaoEncontradaEventArgs(string.IsNullOrEmpty(nome) ? "Impressora Bluetooth" : nome));
                 return Task.FromResult(false);
             }
 
@@ -55,7 +61,7 @@ namespace QrCodeGenerator.Printer
             {
                 LoggerHelper.GeraLog($"Impressora Bluetooth {dispositivo.DeviceName} não conectada - Erro {ex.Message}");
                 Desconecta();
-                OnImpressoraBluetoothNaoConectada?.Invoke(new ImpressoraNaoEncontradaEventArgs($"A impressora {dispositivo.DeviceName} não está conectada!"));
+                if (avisa) OnImpressoraBluetoothNaoConectada?.Invoke(new ImpressoraNaoEncontradaEventArgs($"A impressora {dispositivo.DeviceName} não está conectada!"));
                 return Task.FromResult(false);
             }
 
@@ -73,7 +79,7 @@ namespace QrCodeGenerator.Printer
                 return true;
             }
 
-            return await Connect();
+            return await Conecta(avisa: false);
         }
 
         protected Task<bool> VerificarConexao()
