@@ -35,6 +35,7 @@ namespace QrCodeGenerator.Helpers
             try
             {
                 bool verificaimpressora = false;
+                DbConfiguracaoDAO.Configuracao = await new DbConfiguracaoDAO().ObtemConfiguracaoAsync() ?? DbConfiguracaoDAO.Configuracao;
                 var tipoImpressora = await DbConfiguracaoDAO.ObtemTipoImpressora();
                 if (!VariaveisShared.PrinterVerificada || (VariaveisShared.ConfiguracaoModel.ImpressaoHabilitada != VariaveisShared.OldHabilitaImpressao) || (tipoImpressora != VariaveisShared.OldTipoImpressao))
                 {
