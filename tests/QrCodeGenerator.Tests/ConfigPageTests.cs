@@ -59,8 +59,9 @@ public class ConfigPageTests : IDisposable
 
     private static async Task Ate(Func<bool> condicao, int ms = 15000)
     {
-        for (int i = 0; i < ms / 50 && !await Ui(condicao); i++) await Task.Delay(50);
-        Assert.True(await Ui(condicao));
+        bool ok = false;
+        for (int i = 0; i < ms / 50 && !(ok = await Ui(condicao)); i++) await Task.Delay(50);
+        Assert.True(ok);
     }
 
     private static IEnumerable<Element> Todos(Element e) => e.LogicalChildren.SelectMany(Todos).Prepend(e);
