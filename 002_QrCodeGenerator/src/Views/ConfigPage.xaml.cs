@@ -224,7 +224,7 @@ public partial class ConfigPage : ContentPage
         cm.CodigoAssociado = LeInteiro(tbCodigoAssociado, 0);
 
         cm.HabilitaSenhaAcesso = swHabilitaSenhaAcesso.IsToggled;
-        cm.SenhaConfig = string.IsNullOrEmpty(tbSenhaConfig.Text) ? "1234" : tbSenhaConfig.Text;
+        cm.SenhaConfig = tbSenhaConfig.Text ?? string.Empty;
 
         cm.ImpressaoHabilitada = swImpressaoHabilitada.IsToggled;
         cm.TipoImpressora = _impressoras[Math.Max(0, pkTipoImpressora.SelectedIndex)];
