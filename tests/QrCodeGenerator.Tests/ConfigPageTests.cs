@@ -81,6 +81,7 @@ public class ConfigPageTests : IDisposable
             var cm = await dao.ObtemConfiguracaoAsync();
             ajusta(cm);
             await dao.SaveConfiguracaoAsync(cm);
+            DbConfiguracaoDAO.Configuracao = cm;
         }
 
         var principal = await Ui(() =>
@@ -90,7 +91,7 @@ public class ConfigPageTests : IDisposable
             _nav = (NavigationPage)app.MainPage;
             return (MainPage)_nav.RootPage;
         });
-        await Ate(() => Campo<Grid>(principal, "gridSenha").IsVisible && MopupService.Instance.PopupStack.Count == 0);
+        await Ate(() => Campo<Grid>(principal, "gridSenha").IsVisible && !MopupService.Instance.PopupStack.OfType<MopupsCarregandoDados>().Any());
         return principal;
     }
 
