@@ -238,16 +238,16 @@ namespace QrCodeGenerator.GradesTotem
             try
             {
                 int codigoAssociado = _codigoDepartamento is null ? VariaveisShared.ConfiguracaoModel.CodigoAssociado : int.Parse(_codigoDepartamento);
-                var result = await ApiCall.ObtemSenhasV2(VariaveisShared.ConfiguracaoModel.Endereco, VariaveisShared.ConfiguracaoModel.Porta, VariaveisShared.ConfiguracaoModel.PalavraChave, codigoAssociado, VariaveisShared.ConfiguracaoModel.NomeLoja, (int)tipo);
+                ReturnApi result = null;
+                try { result = await ApiCall.ObtemSenhasV2(VariaveisShared.ConfiguracaoModel.Endereco, VariaveisShared.ConfiguracaoModel.Porta, VariaveisShared.ConfiguracaoModel.PalavraChave, codigoAssociado, VariaveisShared.ConfiguracaoModel.NomeLoja, (int)tipo); }
+                catch (Exception ex) { LoggerHelper.GeraLog($"Erro ao obter dados da senha - {ex.Message}"); }
+                if (result is { sucesso: false })
+                {
+                    LoggerHelper.GeraLog(result.erro);
+                    result = null;
+                }
                 if (result is not null)
                 {
-                    if (!result.sucesso)
-                    {
-                        LoggerHelper.GeraLog(result.erro);
-                        HabilitaBotoes();
-
-                        return;
-                    }
                     if (!await MetodosShared.TotemEhMultiDepartamento())
                     {
                         LoggerHelper.GeraLog("Senha: " + result.senha);
