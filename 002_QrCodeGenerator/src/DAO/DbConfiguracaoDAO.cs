@@ -26,9 +26,10 @@ namespace QrCodeGenerator.DAO
 
             try
             {
-                Database = new SQLiteAsyncConnection(Constantes.SQLITE.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
+                var database = new SQLiteAsyncConnection(Constantes.SQLITE.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
 
-                await Database.CreateTableAsync<ConfiguracaoModel>();
+                await database.CreateTableAsync<ConfiguracaoModel>();
+                Database = database;
             }
             catch (Exception e)
             {
