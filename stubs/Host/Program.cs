@@ -9,17 +9,19 @@ if (args.Length < 3)
     Console.Error.WriteLine("usage: Host WIDTH HEIGHT APPDATA_DIR [FILE_FOR_FILEPICKER]");
     return 2;
 }
-Dispositivo.Inicia(double.Parse(args[0]), double.Parse(args[1]), args[2], args.Length > 3 ? args[3] : null);
 var fim = new CancellationTokenSource();
-new Thread(() =>
+Dispatcher.Main.Run(fim.Token, () =>
 {
-    string linha;
-    while ((linha = Console.ReadLine()) != null && linha.Trim() != "quit")
+    Dispositivo.Inicia(double.Parse(args[0]), double.Parse(args[1]), args[2], args.Length > 3 ? args[3] : null);
+    new Thread(() =>
     {
-        Console.Write(Dispositivo.Executa(linha));
-        Console.Out.Flush();
-    }
-    fim.Cancel();
-}) { IsBackground = true }.Start();
-Dispatcher.Main.Run(fim.Token);
+        string linha;
+        while ((linha = Console.ReadLine()) != null && linha.Trim() != "quit")
+        {
+            Console.Write(Dispositivo.Executa(linha));
+            Console.Out.Flush();
+        }
+        fim.Cancel();
+    }) { IsBackground = true }.Start();
+});
 return 0;

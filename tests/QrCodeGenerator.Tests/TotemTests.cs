@@ -23,12 +23,13 @@ public class TotemEmExecucao : IDisposable
     public readonly string Pasta = Directory.CreateTempSubdirectory("totem-").FullName;
     public readonly ConfiguracaoModel PrimeiraExecucao;
     public string SaidaServidor = "";
+    readonly CancellationTokenSource _fim = new();
 
     public TotemEmExecucao()
     {
         Servidor.Saida = l => { lock (this) SaidaServidor += l + "\n"; };
         Servidor.Start(0, 0, 0);
-        new Thread(() => Dispatcher.Main.Run(CancellationToken.None)) { IsBackground = true }.Start();
+        new Thread(() => Dispatcher.Main.Run(_fim.Token)) { IsBackground = true }.Start();
         Window.Overlays.Clear(); // popups other test classes left open
         Dispositivo.Inicia(1280, 800, Pasta);
         Espera(() => Tela().Contains("normal.png"));
@@ -64,10 +65,14 @@ public class TotemEmExecucao : IDisposable
 
     public static string Log(bool ping = false) => string.Join("\n", (ping ? LoggerHelper.ObtemListaLogPing() : LoggerHelper.ObtemListaLog()).Result.Select(l => ping ? l.LogPing : l.Log));
 
-    public void Dispose() => Servidor.Stop();
+    public void Dispose()
+    {
+        _fim.Cancel();
+        Servidor.Stop();
+    }
 }
 
-[CollectionDefinition("App", DisableParallelization = true)]
+[CollectionDefinition("App")]
 public class ColecaoApp : ICollectionFixture<TotemEmExecucao> { }
 
 [Collection("App")]
