@@ -10,18 +10,16 @@ if (args.Length < 3)
     return 2;
 }
 var fim = new CancellationTokenSource();
-Dispatcher.Main.Run(fim.Token, () =>
+new Thread(() =>
 {
     Dispositivo.Inicia(double.Parse(args[0]), double.Parse(args[1]), args[2], args.Length > 3 ? args[3] : null);
-    new Thread(() =>
+    string linha;
+    while ((linha = Console.ReadLine()) != null && linha.Trim() != "quit")
     {
-        string linha;
-        while ((linha = Console.ReadLine()) != null && linha.Trim() != "quit")
-        {
-            Console.Write(Dispositivo.Executa(linha));
-            Console.Out.Flush();
-        }
-        fim.Cancel();
-    }) { IsBackground = true }.Start();
-});
+        Console.Write(Dispositivo.Executa(linha));
+        Console.Out.Flush();
+    }
+    fim.Cancel();
+}) { IsBackground = true }.Start();
+Dispatcher.Main.Run(fim.Token);
 return 0;
