@@ -44,6 +44,9 @@ public class ConfigPageTests : IDisposable
 
     public void Dispose()
     {
+        // the app's own start work (grid fetch, clean-up of the app-data folder) ends before the next test's folder
+        Thread.Sleep(500);
+        SpinWait.SpinUntil(() => !MopupService.Instance.PopupStack.OfType<MopupsCarregandoDados>().Any(), 15000);
         MopupService.Instance.PopAllAsync().Wait();
         MainThread.InvokeOnMainThreadAsync(() => Window.Overlays.Clear()).Wait();
         _fim.Cancel();

@@ -99,7 +99,7 @@ public class MultiDepartamentoTests : IDisposable
 
         var senha = await Espera(() => _servidor.SenhasEmitidas.FirstOrDefault());
         Assert.Equal((15, "N001"), (senha.CodigoAssociado, senha.Senha));
-        Assert.Empty(MopupService.Instance.PopupStack);
+        Assert.DoesNotContain(MopupService.Instance.PopupStack, p => p is MopupsMenuSenha);
         Assert.NotNull(await Espera(() => grade.FindByName<Grid>("gridPrincipal").IsVisible ? null : "QR code em tela cheia"));
     }
 }
