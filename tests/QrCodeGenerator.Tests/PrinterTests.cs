@@ -22,9 +22,20 @@ namespace QrCodeGenerator.Tests;
 
 // Each printing path: PrinterSelector picks the printer class, the printer prints a ticket, the printer
 // stand-in (stubs/PrinterDevice) decodes what it received.
-[Collection("Impressoras")]
-public class PrinterTests
+[Collection("AppDataDirectory")] // one at a time with the other tests that use the app-data folder and the app's statics
+public class PrinterTests : IDisposable
 {
+    public PrinterTests() => FileSystem.AppDataDirectory = Directory.CreateTempSubdirectory("totem-impressao-").FullName;
+
+    public void Dispose()
+    {
+        VariaveisShared.Printer?.Dispose();
+        VariaveisShared.Printer = null;
+        VariaveisShared.PrinterVerificada = false;
+        foreach (var v in new[] { "TOTEM_USB_PRINTERS", "TOTEM_BT_PAIRED", "TOTEM_E1_TARGET" }) Ajuste(v, null);
+        SQLite.SQLiteAsyncConnection.ResetPool();
+    }
+
     [DllImport("libc")] static extern int setenv(string nome, string valor, int sobrescreve);
 
     const string Url = "http://127.0.0.1:5000/qr?senha=P042";
@@ -47,7 +58,6 @@ public class PrinterTests
         ajusta(cm);
         VariaveisShared.ConfiguracaoModel = cm;
         VariaveisShared.TipoAtendimento = EnumTipoAtendimento.Preferencial;
-        Directory.CreateDirectory(FileSystem.AppDataDirectory);
         await new DbConfiguracaoDAO().SaveConfiguracaoAsync(cm);
         return cm;
     }
@@ -124,16 +134,11 @@ public class PrinterTests
             Assert.False(await printer.Connect());
             Assert.False(await printer.VerifyConnection()); // the check before each ticket
         }
-
-        var avisos = new List<string>();
-        Ajuste("TOTEM_BT_PAIRED", null); // sem rádio Bluetooth
-        PrinterSelector.OnImpressoraBluetoothNaoEncontrada += a => avisos.Add(a.ImpressoraNaoEncontrada);
-        Assert.Null(await PrinterSelector.GetPrinter(EnumTipoImpressora.HoneywellRP4B, habilitaImpressao: true));
-        Assert.Equal("Honeywell RP4B", avisos.Last());
         Assert.Null(await PrinterSelector.GetPrinter(EnumTipoImpressora.FujitsuFTP62HWSL001, habilitaImpressao: true));
     }
 
-    // J8: MetodosShared.VerificarImpressor warns with a popup when the Bluetooth printer is not connected / not found.
+    // J8: MetodosShared.VerificarImpressor warns with a popup when the Bluetooth printer is not connected / not found
+    // / there is no Bluetooth.
     [Fact]
     public async Task AvisoNaTelaQuandoImpressoraBluetoothFalha()
     {
@@ -160,6 +165,10 @@ public class PrinterTests
         Assert.Equal("A impressora Balcao não está conectada!", await Aviso());
         cm.NomeImpressoraBluetooth = "Sem par";
         Assert.Equal("Sem par, favor configurar um dispositivo na tela de configuração!", await Aviso());
+        Ajuste("TOTEM_BT_PAIRED", null); // sem rádio Bluetooth: PrinterSelector avisa
+        cm.TipoImpressora = EnumTipoImpressora.HoneywellRP4B;
+        await new DbConfiguracaoDAO().SaveConfiguracaoAsync(cm);
+        Assert.Equal("Honeywell RP4B, favor configurar um dispositivo na tela de configuração!", await Aviso());
         await MopupService.Instance.PopAllAsync();
         fim.Cancel();
     }
