@@ -72,16 +72,17 @@ namespace Microsoft.Maui.Dispatching
         public static Dispatcher Main { get; } = new();
         readonly BlockingCollection<Action> _fila = new();
         int _threadId = -1;
-        public bool IsDispatchRequired => _threadId != -1 && Environment.CurrentManagedThreadId != _threadId;
-        // Before the host runs the loop (e.g. in tests) there is no main thread to wait for: the work runs at once.
-        public bool Dispatch(Action action) { if (_threadId == -1) action(); else _fila.Add(action); return true; }
+        public bool IsDispatchRequired => Environment.CurrentManagedThreadId != _threadId;
+        public bool Dispatch(Action action) { _fila.Add(action); return true; }
         public bool DispatchDelayed(TimeSpan delay, Action action) { _ = Task.Delay(delay).ContinueWith(_ => Dispatch(action)); return true; }
         public static IDispatcher GetForCurrentThread() => Main;
 
-        public void Run(CancellationToken token)
+        // Makes the calling thread the main thread, runs `inicio` on it, then the queued work until the token ends.
+        public void Run(CancellationToken token, Action inicio = null)
         {
             _threadId = Environment.CurrentManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(new Contexto(this));
+            if (inicio != null) Dispatch(inicio);
             try
             {
                 foreach (var acao in _fila.GetConsumingEnumerable(token))

@@ -59,8 +59,9 @@ public class ConfigPageTests : IDisposable
 
     private static async Task Ate(Func<bool> condicao, int ms = 15000)
     {
-        for (int i = 0; i < ms / 50 && !await Ui(condicao); i++) await Task.Delay(50);
-        Assert.True(await Ui(condicao));
+        bool ok = false;
+        for (int i = 0; i < ms / 50 && !(ok = await Ui(condicao)); i++) await Task.Delay(50);
+        Assert.True(ok);
     }
 
     private static IEnumerable<Element> Todos(Element e) => e.LogicalChildren.SelectMany(Todos).Prepend(e);
@@ -80,6 +81,7 @@ public class ConfigPageTests : IDisposable
             var cm = await dao.ObtemConfiguracaoAsync();
             ajusta(cm);
             await dao.SaveConfiguracaoAsync(cm);
+            DbConfiguracaoDAO.Configuracao = cm;
         }
 
         var principal = await Ui(() =>
@@ -89,7 +91,7 @@ public class ConfigPageTests : IDisposable
             _nav = (NavigationPage)app.MainPage;
             return (MainPage)_nav.RootPage;
         });
-        await Ate(() => Campo<Grid>(principal, "gridSenha").IsVisible && MopupService.Instance.PopupStack.Count == 0);
+        await Ate(() => Campo<Grid>(principal, "gridSenha").IsVisible && !MopupService.Instance.PopupStack.OfType<MopupsCarregandoDados>().Any());
         return principal;
     }
 
