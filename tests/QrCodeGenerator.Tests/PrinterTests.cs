@@ -7,14 +7,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
-using Mopups.Services;
-using QrCodeGenerator.MopupsTotem;
 using Microsoft.Maui.Storage;
+using Mopups.Services;
 using PrinterDevice;
 using QrCodeGenerator.DAO;
 using QrCodeGenerator.Enumerates;
 using QrCodeGenerator.Helpers;
 using QrCodeGenerator.Model;
+using QrCodeGenerator.MopupsTotem;
 using QrCodeGenerator.Printer;
 using Xunit;
 
@@ -22,7 +22,7 @@ namespace QrCodeGenerator.Tests;
 
 // Each printing path: PrinterSelector picks the printer class, the printer prints a ticket, the printer
 // stand-in (stubs/PrinterDevice) decodes what it received.
-[Collection("AppDataDirectory")] // one at a time with the other tests that use the app-data folder and the app's statics
+[Collection("AppDataDirectory")]
 public class PrinterTests : IDisposable
 {
     public PrinterTests() => FileSystem.AppDataDirectory = Directory.CreateTempSubdirectory("totem-impressao-").FullName;
