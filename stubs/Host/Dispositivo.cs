@@ -98,10 +98,13 @@ public static class Dispositivo
     static Element Acha(Element e, string x)
     {
         if (e is VisualElement { IsVisible: false }) return null;
-        if (e.StyleId == x || e.AutomationId == x || Texto(e) == x || Path.GetFileName(Fonte(e) ?? "") == x) return e;
+        if (e.StyleId == x || e.AutomationId == x || Texto(e) == x || Path.GetFileName(Fonte(e) ?? "") == x || Cor(e) == x) return e;
         foreach (var f in e.LogicalChildren) if (Acha(f, x) is { } a) return a;
         return null;
     }
+
+    // A colour swatch (a Frame painted with a colour, e.g. UploadImagePage's palette) is named by its colour.
+    static string Cor(Element e) => e is Frame { BackgroundColor: { } c } ? c.ToArgbHex() : null;
 
     static string Texto(Element e) => e switch
     {
@@ -120,6 +123,7 @@ public static class Dispositivo
         if (Texto(e) is { } t) sb.Append(" \"").Append(t.Replace("\n", "\\n")).Append('"');
         if (e is Switch sw) sb.Append(sw.IsToggled ? " [on]" : " [off]");
         if (Fonte(e) is { } f) sb.Append(" src=").Append(f);
+        if (Cor(e) is { } cor) sb.Append(" color=").Append(cor);
         if (e is VisualElement { IsEnabled: false }) sb.Append(" (disabled)");
         sb.AppendLine();
         foreach (var c in e.LogicalChildren) Arvore(c, n + 1, sb);

@@ -190,11 +190,12 @@ namespace Microsoft.Maui.Storage
         string IFileSystem.CacheDirectory => CacheDirectory;
     }
 
-    // Kept in preferences.json in the app-data folder.
+    // Kept in shared_prefs/preferences.json in the app-data folder (a folder of its own, as on Android: the app
+    // clears the files at the top of its folder).
     public static class Preferences
     {
         static readonly object _lock = new();
-        static string Arquivo => Path.Combine(FileSystem.AppDataDirectory, "preferences.json");
+        static string Arquivo => Path.Combine(FileSystem.AppDataDirectory, "shared_prefs", "preferences.json");
         static Dictionary<string, JsonElement> Ler() => File.Exists(Arquivo)
             ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(Arquivo)) : new();
         public static T Get<T>(string key, T defaultValue)
@@ -208,7 +209,7 @@ namespace Microsoft.Maui.Storage
             {
                 var d = Ler();
                 d[key] = JsonSerializer.SerializeToElement(value);
-                Directory.CreateDirectory(FileSystem.AppDataDirectory);
+                Directory.CreateDirectory(Path.GetDirectoryName(Arquivo));
                 File.WriteAllText(Arquivo, JsonSerializer.Serialize(d));
             }
         }
