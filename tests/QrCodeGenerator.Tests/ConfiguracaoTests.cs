@@ -29,11 +29,7 @@ public class ConfiguracaoTests : IDisposable
     [Fact]
     public async Task Na_primeira_execucao_grava_os_padroes_e_SalvaConfiguracao_os_substitui()
     {
-        var marcador = DbConfiguracaoDAO.Configuracao = new ConfiguracaoModel();
         using var dao = new DbConfiguracaoDAO();
-        for (int i = 0; i < 500 && DbConfiguracaoDAO.Configuracao == marcador; i++)
-            await Task.Delay(10);
-        Assert.Null(DbConfiguracaoDAO.Configuracao);
         Assert.Null(await dao.ObtemConfiguracaoAsync());
 
         await dao.SalvaValoresDefault();

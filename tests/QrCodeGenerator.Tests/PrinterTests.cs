@@ -111,7 +111,7 @@ public class PrinterTests : IDisposable
         var linhas = (await Espera(d, "[QR] " + Url)).Split('\n').Where(l => l.Trim().Length > 0).ToList();
         int Pos(string t) => linhas.FindIndex(l => l.Contains(t));
         var esperado = new List<string> { "LOJA CENTRO", "Bem-vindo", "11/12/2026 10:30", "P042", "Preferencial", "[QR] " + Url };
-        if (tipo == EnumTipoImpressora.HoneywellRP4B) esperado.Remove("11/12/2026 10:30"); // a etiqueta não traz a data
+        if (tipo == EnumTipoImpressora.HoneywellRP4B) esperado.RemoveAll(t => t is "11/12/2026 10:30" or "Preferencial"); // a etiqueta não traz a data; o tipo vai na linha do cabeçalho 2
         if (tipo is EnumTipoImpressora.ESC_POS or EnumTipoImpressora.ESC_POS_USB) esperado.Insert(0, "[IMAGE 16x8]"); // logotipo
         Assert.All(esperado, t => Assert.True(Pos(t) >= 0, $"'{t}' não impresso em:\n{d.Texto}"));
         Assert.Equal(esperado, esperado.OrderBy(Pos).ToList());

@@ -25,20 +25,6 @@ public class PtolTests
     }
 
     [Fact]
-    public void Um_quadro_faz_a_volta_com_seu_opcode_e_dados_binarios()
-    {
-        var recebidas = new List<DadosProntosPTOLEventArgs>();
-        var p = Protocolo("T0L3", recebidas);
-        byte[] quadro = Quadro(p, "07", "a\u0002b\u0003c\0");
-
-        p.TrataDados(quadro, "127.0.0.1");
-
-        var msg = Assert.Single(recebidas);
-        Assert.Equal("07", msg.Opcode);
-        Assert.Equal("a\u0002b\u0003c\0", Encoding.Latin1.GetString(msg.Dados));
-    }
-
-    [Fact]
     public void Quadro_com_chave_errada_e_recusado_e_o_seguinte_e_lido()
     {
         var recebidas = new List<DadosProntosPTOLEventArgs>();
@@ -55,12 +41,14 @@ public class PtolTests
     {
         var recebidas = new List<DadosProntosPTOLEventArgs>();
         var p = Protocolo("T0L3", recebidas);
-        byte[] quadro = Quadro(p, "02", "limpa logs");
+        byte[] quadro = Quadro(p, "02", "a\u0002b\u0003c\0"); // dados binários: STX/ETX dentro dos dados
 
         p.TrataDados(quadro[..5], "127.0.0.1");
         Assert.Empty(recebidas);
         p.TrataDados(quadro[5..], "127.0.0.1");
 
-        Assert.Equal("limpa logs", Encoding.Latin1.GetString(Assert.Single(recebidas).Dados));
+        var msg = Assert.Single(recebidas);
+        Assert.Equal("02", msg.Opcode);
+        Assert.Equal("a\u0002b\u0003c\0", Encoding.Latin1.GetString(msg.Dados));
     }
 }

@@ -35,7 +35,7 @@ namespace QrCodeGenerator.Helpers
             try
             {
                 bool verificaimpressora = false;
-                DbConfiguracaoDAO.Configuracao = await new DbConfiguracaoDAO().ObtemConfiguracaoAsync() ?? DbConfiguracaoDAO.Configuracao;
+                DbConfiguracaoDAO.Configuracao = VariaveisShared.ConfiguracaoModel;
                 var tipoImpressora = await DbConfiguracaoDAO.ObtemTipoImpressora();
                 if (!VariaveisShared.PrinterVerificada || (VariaveisShared.ConfiguracaoModel.ImpressaoHabilitada != VariaveisShared.OldHabilitaImpressao) || (tipoImpressora != VariaveisShared.OldTipoImpressao))
                 {

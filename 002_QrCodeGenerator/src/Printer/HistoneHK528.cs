@@ -69,7 +69,7 @@ internal class HistoneHK528 : TotemPrinter
 
         if (await VerifyConnection())
         {
-            _printer = null;
+            _printer = new ESC_POS_USB_NET.Printer.Printer("TP80BE", "IBM860");
         }
     }
 

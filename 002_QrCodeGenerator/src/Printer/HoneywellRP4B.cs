@@ -393,7 +393,7 @@ namespace QrCodeGenerator.Printer
             PrintString("Senha: " + senha, 1, 1, _posSenha, 200);
             if (VariaveisShared.ConfiguracaoModel.ExibeTipoAtendimentoHabilitado)
             {
-                PrintString(ObtemDescricaoPorTipoSenha(), 1, 1, _posSenha - 30, 200);
+                PrintString(ObtemDescricaoPorTipoSenha(), 1, 1, _posCabecalho2, 200);
             }
             if (VariaveisShared.ConfiguracaoModel.QrCodeHabilitado)
             {

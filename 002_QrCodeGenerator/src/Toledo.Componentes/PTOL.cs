@@ -51,7 +51,7 @@ namespace Toledo.Componentes
             if (ComCriptografia)
             {
                 byte[] p = new byte[(corpo.Length + 2 + 7) / 8 * 8];
-                if (p.Length > StaticSettings.MAX_BUFFER_ENCRYPTION_SIZE || corpo.Length > ushort.MaxValue) return 0;
+                if (p.Length > StaticSettings.MAX_BUFFER_ENCRYPTION_SIZE) return 0;
                 p[0] = (byte)(corpo.Length >> 8);
                 p[1] = (byte)corpo.Length;
                 corpo.CopyTo(p, 2);
