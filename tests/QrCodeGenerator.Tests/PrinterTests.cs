@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
@@ -32,19 +31,13 @@ public class PrinterTests : IDisposable
         VariaveisShared.Printer?.Dispose();
         VariaveisShared.Printer = null;
         VariaveisShared.PrinterVerificada = false;
-        foreach (var v in new[] { "TOTEM_USB_PRINTERS", "TOTEM_BT_PAIRED", "TOTEM_E1_TARGET" }) Ajuste(v, null);
+        foreach (var v in new[] { "TOTEM_USB_PRINTERS", "TOTEM_BT_PAIRED" }) Environment.SetEnvironmentVariable(v, null);
         SQLite.SQLiteAsyncConnection.ResetPool();
     }
 
-    [DllImport("libc")] static extern int setenv(string nome, string valor, int sobrescreve);
-
     const string Url = "http://127.0.0.1:5000/qr?senha=P042";
 
-    static void Ajuste(string nome, string valor)
-    {
-        Environment.SetEnvironmentVariable(nome, valor);
-        setenv(nome, valor ?? "", 1); // o stand-in nativo (Elgin E1) lê o ambiente do processo
-    }
+    static void Ajuste(string nome, string valor) => Environment.SetEnvironmentVariable(nome, valor);
 
     static async Task<ConfiguracaoModel> Configura(Action<ConfiguracaoModel> ajusta)
     {
@@ -79,11 +72,10 @@ public class PrinterTests : IDisposable
     public async Task ImprimeSenhaNaImpressora(EnumTipoImpressora tipo, string caminho)
     {
         var d = new DispositivoImpressora();
-        d.Start();
+        d.Start(caminho == "e1" ? Ambiente.PortaE1 : 0); // o stand-in nativo (Elgin E1) imprime na porta do ambiente
         string pty = caminho is "serial" or "usb" ? d.StartPty() : null;
         Ajuste("TOTEM_USB_PRINTERS", $"TP80BE={d.Porta}");
         Ajuste("TOTEM_BT_PAIRED", $"Outra=1;Caixa HoneyWell RP4B={d.Porta};Balcao={d.Porta}");
-        Ajuste("TOTEM_E1_TARGET", d.Porta.ToString());
         var logo = Path.Combine(Path.GetTempPath(), "totem-logo.png");
         using (var bmp = new SkiaSharp.SKBitmap(16, 8))
         {
