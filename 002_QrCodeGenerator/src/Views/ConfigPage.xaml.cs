@@ -212,7 +212,8 @@ public partial class ConfigPage : ContentPage
 
     private ConfiguracaoModel LeCampos()
     {
-        var cm = JsonConvert.DeserializeObject<ConfiguracaoModel>(JsonConvert.SerializeObject(VariaveisShared.ConfiguracaoModel));
+        var cm = new ConfiguracaoModel();
+        Ferramentas.CopiaPropriedades(VariaveisShared.ConfiguracaoModel, cm);
 
         if (string.IsNullOrEmpty(cm.Guid))
             cm.Guid = System.Guid.NewGuid().ToString();
