@@ -9,6 +9,7 @@ using DalvitixServer;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Storage;
 using Mopups.Services;
 using QrCodeGenerator.Helpers;
 using QrCodeGenerator.Model;
@@ -19,6 +20,7 @@ namespace QrCodeGenerator.Tests;
 
 // J3/J4: MainPage builds the multi-department grid T1..T4 from the server stand-in (in process, free loopback ports);
 // a department tap opens MopupsMenuSenha, whose button asks the server for a ticket of that department.
+[Collection("AppDataDirectory")]
 public class MultiDepartamentoTests : IDisposable
 {
     private readonly CancellationTokenSource _fim = new();
@@ -26,6 +28,7 @@ public class MultiDepartamentoTests : IDisposable
 
     public MultiDepartamentoTests()
     {
+        FileSystem.AppDataDirectory = Directory.CreateTempSubdirectory("totem-multi-").FullName;
         new Thread(() => Dispatcher.Main.Run(_fim.Token)) { IsBackground = true }.Start();
         SpinWait.SpinUntil(() => Dispatcher.Main.IsDispatchRequired, 2000);
     }
