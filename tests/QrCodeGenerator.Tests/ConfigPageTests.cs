@@ -13,6 +13,7 @@ using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
 using Mopups.Services;
+using PrinterDevice;
 using QrCodeGenerator.DAO;
 using QrCodeGenerator.Enumerates;
 using QrCodeGenerator.Helpers;
@@ -141,6 +142,8 @@ public class ConfigPageTests : IDisposable
 
     private static bool Tap(Button b) { b.SendClicked(); return true; }
 
+    private static bool Tap(ImageButton b) { b.SendPressed(); b.SendReleased(); b.SendClicked(); return true; }
+
     private static bool TemLabel(Element e, string texto, bool visivel = true) =>
         Todos(e).OfType<Label>().Any(l => l.Text == texto && l.IsVisible == visivel);
 
@@ -218,6 +221,37 @@ public class ConfigPageTests : IDisposable
         Assert.Equal((_srv.PortaTcp, "T0L3"), (cm.PortaTCP, cm.ChaveCriptogradia));
         Assert.Equal(_srv.PortaTcp, (await new DbConfiguracaoDAO().ObtemConfiguracaoAsync()).PortaTCP);
         await Ate(() => _srv.TotensConectados > 0);
+    }
+
+    [Fact]
+    public async Task Registro_recusado_mantem_a_porta_TCP_e_a_chave()
+    {
+        var principal = await Abre(c => { c.NomeLoja = "Loja Errada"; c.PortaTCP = _srv.PortaTcp; c.ChaveCriptogradia = "T0L3"; });
+
+        await Salva(principal, () => true);
+
+        var salva = await new DbConfiguracaoDAO().ObtemConfiguracaoAsync();
+        Assert.Equal((_srv.PortaTcp, "T0L3"), (salva.PortaTCP, salva.ChaveCriptogradia));
+    }
+
+    [Fact]
+    public async Task Conexao_ESCPOS_trocada_imprime_a_proxima_senha_na_nova()
+    {
+        var (rede, serial) = (new DispositivoImpressora(), new DispositivoImpressora());
+        rede.Start();
+        var pty = serial.StartPty();
+        VariaveisShared.PrinterVerificada = false; // a impressora de um teste anterior
+        var principal = await Abre(c => (c.ImpressaoHabilitada, c.TipoImpressora, c.TipoConexaoESCPOS, c.IPRedeESCPOS, c.PortaRedeESCPOS)
+                                         = (true, EnumTipoImpressora.ESC_POS, EnumTipoConexaoESCPOS.Rede, "127.0.0.1", rede.Porta));
+        var antiga = VariaveisShared.Printer;
+        await Ui(() => { Campo<Picker>(Atual, "pkTipoConexaoESCPOS").SelectedItem = "Serial"; Campo<Entry>(Atual, "tbNomePortaCOMESCPOS").Text = pty; });
+
+        await Salva(principal, () => VariaveisShared.Printer is { } nova && nova != antiga);
+        await Ui(() => Todos(principal).OfType<ImageButton>().First(b => b.Source?.ToString() == "normal.png") is var b && Tap(b));
+
+        await Ate(() => _srv.SenhasEmitidas.Count == 1 && serial.Texto.Contains(_srv.SenhasEmitidas[0].Senha));
+        rede.Stop();
+        serial.Stop();
     }
 
     [Fact]

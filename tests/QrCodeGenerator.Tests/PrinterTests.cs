@@ -127,6 +127,9 @@ public class PrinterTests : IDisposable
             Assert.False(await printer.VerifyConnection()); // the check before each ticket
         }
         Assert.Null(await PrinterSelector.GetPrinter(EnumTipoImpressora.FujitsuFTP62HWSL001, habilitaImpressao: true));
+
+        await Configura(c => (c.TipoConexaoESCPOS, c.NomePortaCOMESCPOS) = (EnumTipoConexaoESCPOS.Serial, "/dev/ttyS-ausente")); // porta serial que não existe
+        Assert.False(await (await PrinterSelector.GetPrinter(EnumTipoImpressora.ESC_POS, habilitaImpressao: true)).Connect());
     }
 
     // J8: MetodosShared.VerificarImpressor warns with a popup when the Bluetooth printer is not connected / not found

@@ -240,16 +240,16 @@ namespace QrCodeGenerator.Printer
 
             bool conectado = false;
 
-            if ((!(_Conectado ?? false)))
-            {
-                _serialPrinter = new SerialPrinter(
-                    portName: _configuracao.NomePortaCOMESCPOS,
-                    baudRate: _configuracao.BaudRateESCPOS
-                );
-            }
-
             try
             {
+                if ((!(_Conectado ?? false)))
+                {
+                    _serialPrinter = new SerialPrinter(
+                        portName: _configuracao.NomePortaCOMESCPOS,
+                        baudRate: _configuracao.BaudRateESCPOS
+                    );
+                }
+
                 _epson = new EPSON();
                 _serialPrinter.Write(_epson.SetStyles(PrintStyle.Bold));
                 conectado = true;

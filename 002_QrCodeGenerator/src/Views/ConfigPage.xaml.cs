@@ -121,7 +121,7 @@ public partial class ConfigPage : ContentPage
             await RegistraTotem(config);
             await this.ShowPopupAsync(new PopUpDalvitix(null, null, config: config));
 
-            MetodosShared.VerificarImpressor();
+            VariaveisShared.PrinterVerificada = false;
             ComunicacaoController.Instancia.RefreshConexao();
             await Navigation.PopAsync();
         }
@@ -286,7 +286,9 @@ public partial class ConfigPage : ContentPage
 
             string ip = ObtemIpLocal(cm.Endereco);
             var rede = await ApiCall.ConfiguraTotem(cm.Endereco, cm.Porta, cm.Guid, cm.NomeLoja, ip, cm.UltimaAlteracao, cm);
-            if (rede != null)
+            if (rede?.sucesso == false)
+                LoggerHelper.GeraLog($"Erro ao configurar o totem no DALVITIX 7: {rede.erro}");
+            else if (rede != null)
             {
                 cm.PortaTCP = rede.portaTCP;
                 cm.ICMP = rede.protocoloICMP;
