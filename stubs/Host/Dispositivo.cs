@@ -44,7 +44,8 @@ public static class Dispositivo
 
     static string Executa(string[] c)
     {
-        var alvo = c.Length > 1 && c[0] != "rotate" ? Acha(Topo(), c[1]) : null;
+        int n = c[0] == "tap" && c.Length > 2 && int.TryParse(c[2], out var k) ? k : 1;
+        var alvo = c.Length > 1 && c[0] != "rotate" ? Acha(Topo(), c[1], ref n) : null;
         if (c.Length > 1 && alvo == null && c[1] != "background") return $"? {c[1]} not found\n";
         switch (c[0])
         {
@@ -94,12 +95,12 @@ public static class Dispositivo
         }
     }
 
-    // Depth-first over visible elements: x:Name, AutomationId, Text, Title, then the image's file name.
-    static Element Acha(Element e, string x)
+    // Depth-first over visible elements (screen order), the n-th that matches: x:Name, AutomationId, Text, Title, then the image's file name.
+    static Element Acha(Element e, string x, ref int n)
     {
         if (e is VisualElement { IsVisible: false }) return null;
-        if (e.StyleId == x || e.AutomationId == x || Texto(e) == x || Path.GetFileName(Fonte(e) ?? "") == x || Cor(e) == x) return e;
-        foreach (var f in e.LogicalChildren) if (Acha(f, x) is { } a) return a;
+        if ((e.StyleId == x || e.AutomationId == x || Texto(e) == x || Path.GetFileName(Fonte(e) ?? "") == x || Cor(e) == x) && --n == 0) return e;
+        foreach (var f in e.LogicalChildren) if (Acha(f, x, ref n) is { } a) return a;
         return null;
     }
 
@@ -122,6 +123,7 @@ public static class Dispositivo
         if (e.AutomationId != null) sb.Append(" @").Append(e.AutomationId);
         if (Texto(e) is { } t) sb.Append(" \"").Append(t.Replace("\n", "\\n")).Append('"');
         if (e is Switch sw) sb.Append(sw.IsToggled ? " [on]" : " [off]");
+        if (e is CollectionView cv) sb.Append(" scroll=").Append(cv.PosicaoRolagem);
         if (Fonte(e) is { } f) sb.Append(" src=").Append(f);
         if (Cor(e) is { } cor) sb.Append(" color=").Append(cor);
         if (e is VisualElement { IsEnabled: false }) sb.Append(" (disabled)");

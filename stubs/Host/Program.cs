@@ -1,7 +1,7 @@
 // Stand-in for the platform head (the device): sets the display and the app-data folder, starts the app through
 // MauiProgram.CreateMauiApp(), opens its window, runs the main thread, and reads commands from standard input:
-// screen | tap X | type X TEXT | toggle X | pick X ITEM | back | rotate | wait MS | quit
-// (X = x:Name, AutomationId, Text, Title or image Source; "tap background" taps outside the popup on top).
+// screen | tap X [N] | type X TEXT | toggle X | pick X ITEM | back | rotate | wait MS | quit
+// (X = x:Name, AutomationId, Text, Title or image Source; N = its N-th match; "tap background" taps outside the popup on top).
 using Microsoft.Maui.Dispatching;
 
 if (args.Length < 3)
