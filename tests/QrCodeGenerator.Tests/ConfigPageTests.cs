@@ -142,8 +142,6 @@ public class ConfigPageTests : IDisposable
 
     private static bool Tap(Button b) { b.SendClicked(); return true; }
 
-    private static bool Tap(ImageButton b) { b.SendPressed(); b.SendReleased(); b.SendClicked(); return true; }
-
     private static bool TemLabel(Element e, string texto, bool visivel = true) =>
         Todos(e).OfType<Label>().Any(l => l.Text == texto && l.IsVisible == visivel);
 
@@ -247,7 +245,7 @@ public class ConfigPageTests : IDisposable
         await Ui(() => { Campo<Picker>(Atual, "pkTipoConexaoESCPOS").SelectedItem = "Serial"; Campo<Entry>(Atual, "tbNomePortaCOMESCPOS").Text = pty; });
 
         await Salva(principal, () => VariaveisShared.Printer is { } nova && nova != antiga);
-        await Ui(() => Todos(principal).OfType<ImageButton>().First(b => b.Source?.ToString() == "normal.png") is var b && Tap(b));
+        await Ui(() => Todos(principal).OfType<ImageButton>().First(b => b.Source?.ToString() == "normal.png").SendClicked());
 
         await Ate(() => _srv.SenhasEmitidas.Count == 1 && serial.Texto.Contains(_srv.SenhasEmitidas[0].Senha));
         rede.Stop();
