@@ -98,15 +98,27 @@ public class PrinterTests : IDisposable
         Assert.Equal(tipo is EnumTipoImpressora.ESC_POS_Bluetooth or EnumTipoImpressora.HoneywellRP4B, PrinterSelector.VerifyPrinterBluetooth(tipo));
         Assert.True(await printer.Connect());
         d.Limpa();
-        await printer.PrintSenhaAlnolorBrasil("P042", Url, "11/12/2026 10:30");
+        Assert.True(await printer.PrintSenhaAlnolorBrasil("P042", Url, "11/12/2026 10:30"));
 
         var linhas = (await Espera(d, "[QR] " + Url)).Split('\n').Where(l => l.Trim().Length > 0).ToList();
         int Pos(string t) => linhas.FindIndex(l => l.Contains(t));
         var esperado = new List<string> { "LOJA CENTRO", "Bem-vindo", "11/12/2026 10:30", "P042", "Preferencial", "[QR] " + Url };
-        if (tipo == EnumTipoImpressora.HoneywellRP4B) esperado.RemoveAll(t => t is "11/12/2026 10:30" or "Preferencial"); // a etiqueta não traz a data; o tipo vai na linha do cabeçalho 2
+        if (tipo == EnumTipoImpressora.HoneywellRP4B) esperado.Remove("11/12/2026 10:30"); // a etiqueta não traz a data
         if (tipo is EnumTipoImpressora.ESC_POS or EnumTipoImpressora.ESC_POS_USB) esperado.Insert(0, "[IMAGE 16x8]"); // logotipo
         Assert.All(esperado, t => Assert.True(Pos(t) >= 0, $"'{t}' não impresso em:\n{d.Texto}"));
         Assert.Equal(esperado, esperado.OrderBy(Pos).ToList());
+        if (printer is HoneywellRP4B honeywell) // o status lido da impressora (pronta)
+        {
+            for (int i = 0; i < 60 && !honeywell.Ready; i++) await Task.Delay(50);
+            Assert.True(honeywell.Ready);
+        }
+        if (tipo is EnumTipoImpressora.ESC_POS or EnumTipoImpressora.ESC_POS_USB) // fechar não escreve na impressora
+        {
+            d.Limpa();
+            printer.Dispose();
+            await Task.Delay(500);
+            Assert.Empty(d.Bytes);
+        }
         d.Stop();
     }
 
@@ -129,7 +141,9 @@ public class PrinterTests : IDisposable
         Assert.Null(await PrinterSelector.GetPrinter(EnumTipoImpressora.FujitsuFTP62HWSL001, habilitaImpressao: true));
 
         await Configura(c => (c.TipoConexaoESCPOS, c.NomePortaCOMESCPOS) = (EnumTipoConexaoESCPOS.Serial, "/dev/ttyS-ausente")); // porta serial que não existe
-        Assert.False(await (await PrinterSelector.GetPrinter(EnumTipoImpressora.ESC_POS, habilitaImpressao: true)).Connect());
+        var serial = await PrinterSelector.GetPrinter(EnumTipoImpressora.ESC_POS, habilitaImpressao: true);
+        Assert.False(await serial.Connect());
+        await Assert.ThrowsAnyAsync<Exception>(() => serial.PrintSenhaAlnolorBrasil("P042", Url, "")); // a porta não abre: a impressão falha em vez de passar por feita
     }
 
     // J8: MetodosShared.VerificarImpressor warns with a popup when the Bluetooth printer is not connected / not found

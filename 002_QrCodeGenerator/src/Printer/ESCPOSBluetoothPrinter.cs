@@ -132,7 +132,7 @@ namespace QrCodeGenerator.Printer
             }
 
             await bluetoothStream.WriteAsync(bytes.ToArray(), 0, bytes.Count);
-            return false;
+            return true;
         }
 
         #endregion

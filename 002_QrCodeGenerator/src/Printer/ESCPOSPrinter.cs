@@ -81,6 +81,7 @@ namespace QrCodeGenerator.Printer
                 return Task.Run(() => AtualizaBanco())
                     .ContinueWith(async t =>
                     {
+                        await t;
                         System.Text.Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
                         if (_configuracao?.TipoConexaoESCPOS == Enumerates.EnumTipoConexaoESCPOS.Rede)
@@ -92,7 +93,7 @@ namespace QrCodeGenerator.Printer
                             retorno = ConnectSerial();
                         }
                         return retorno;
-                    }, TaskContinuationOptions.OnlyOnRanToCompletion)
+                    })
                     .Unwrap();
             }
             catch (Exception e)
@@ -107,18 +108,14 @@ namespace QrCodeGenerator.Printer
         /// <summary>
         /// Disposes this instance.
         /// </summary>
-        public override async void Dispose()
+        public override void Dispose()
         {
             LoggerHelper.GeraLog($"Fechando ESC POS");
 
-            if (await VerifyConnection())
-            {
-                await AtualizaBanco();
-                _serialPrinter?.Dispose();
-                _networkPrinter = null;
-                _epson = null;
-                _configuracao = null;
-            }
+            _serialPrinter?.Dispose();
+            _networkPrinter = null;
+            _epson = null;
+            _configuracao = null;
         }
         #endregion
 
@@ -146,10 +143,10 @@ namespace QrCodeGenerator.Printer
             }
             else if (_configuracao?.TipoConexaoESCPOS == Enumerates.EnumTipoConexaoESCPOS.Serial)
             {
-                PrintSenhaAlnolorDoBrasilSerial(senha, conteudoQrCode, dateTimeSenha);
+                await PrintSenhaAlnolorDoBrasilSerial(senha, conteudoQrCode, dateTimeSenha);
             }
 
-            return false;
+            return true;
         }
         #endregion
 
@@ -214,9 +211,10 @@ namespace QrCodeGenerator.Printer
                 await _networkPrinter.WriteAsync(_epson.SetStyles(PrintStyle.Bold));
                 conectado = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 conectado = false;
+                LoggerHelper.GeraLog($"Impressora ESC POS não conectada - Erro {ex.Message}");
             }
 
             if (!(_Conectado == conectado))
@@ -244,6 +242,7 @@ namespace QrCodeGenerator.Printer
             {
                 if ((!(_Conectado ?? false)))
                 {
+                    _serialPrinter?.Dispose();
                     _serialPrinter = new SerialPrinter(
                         portName: _configuracao.NomePortaCOMESCPOS,
                         baudRate: _configuracao.BaudRateESCPOS
@@ -254,9 +253,10 @@ namespace QrCodeGenerator.Printer
                 _serialPrinter.Write(_epson.SetStyles(PrintStyle.Bold));
                 conectado = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 conectado = false;
+                LoggerHelper.GeraLog($"Impressora ESC POS não conectada - Erro {ex.Message}");
             }
 
             if (!(_Conectado == conectado))
@@ -283,6 +283,7 @@ namespace QrCodeGenerator.Printer
 
             if ((!(_Conectado ?? false)))
             {
+                _serialPrinter?.Dispose();
                 _serialPrinter = new SerialPrinter(
                     portName: _configuracao.NomePortaCOMESCPOS,
                     baudRate: _configuracao.BaudRateESCPOS

@@ -47,7 +47,7 @@ namespace QrCodeGenerator.Printer
 
         public ElginI9()
         {
-            if (Environment.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, "lib", "x64", "E1_Impressora01.dll"));
             }
@@ -208,11 +208,11 @@ namespace QrCodeGenerator.Printer
             throw new NotImplementedException();
         }
 
-        public async override void Dispose()
+        public override void Dispose()
         {
             LoggerHelper.GeraLog("Fechando ElginI9");
 
-            if (await VerifyConnection())
+            if (_Conectado == true)
             {
                 _termica = FechaConexaoImpressora();
                 _threadGetMensagem = false;
@@ -266,7 +266,7 @@ namespace QrCodeGenerator.Printer
                 _termica = Corte(5);
             }
 
-            return false;
+            return _termica == 0;
         }
 
 

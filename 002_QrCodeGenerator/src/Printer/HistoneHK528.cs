@@ -63,13 +63,13 @@ internal class HistoneHK528 : TotemPrinter
         }
     }
 
-    public override async void Dispose()
+    public override void Dispose()
     {
         LoggerHelper.GeraLog("Fechando HistoneHK528");
 
-        if (await VerifyConnection())
+        if (_Conectado == true)
         {
-            _printer = new ESC_POS_USB_NET.Printer.Printer("TP80BE", "IBM860");
+            _printer = null;
         }
     }
 
@@ -129,7 +129,7 @@ internal class HistoneHK528 : TotemPrinter
 
 
         _printer.PrintDocument();
-        return false;
+        return true;
     }
 
     private string ObtemDescricaoPorTipoSenha()

@@ -39,24 +39,24 @@ namespace QrCodeGenerator.Printer
             NotUsed26,
         }
 
-        public bool InterpreterBusy { get; private set; }
-        public bool ParperOutOrFault { get; private set; }
-        public bool RibbonOutOrFautl { get; private set; }
-        public bool PrintingBatch { get; private set; }
-        public bool BusyPrinting { get; private set; }
-        public bool PrinterPaused { get; private set; }
-        public bool LabelPresented { get; private set; }
-        public bool RewinderOutOrFault { get; private set; }
-        public bool CutterFault { get; private set; }
-        public bool PaperOut { get; private set; }
-        public bool RibbonSaverFault { get; private set; }
-        public bool PrintHeadUp { get; private set; }
-        public bool TopOfFormFault { get; private set; }
-        public bool RibbonLow { get; private set; }
-        public bool Ready { get; private set; }
-        public bool WaitingForSignal { get; private set; }
-        public bool WaitingForData { get; private set; }
-        public bool Com1HasDataNotParsed { get; private set; }
+        public bool InterpreterBusy => _InterpreterBusy;
+        public bool ParperOutOrFault => _ParperOutOrFault;
+        public bool RibbonOutOrFautl => _RibbonOutOrFault;
+        public bool PrintingBatch => _PrintingBatch;
+        public bool BusyPrinting => _BusyPrinting;
+        public bool PrinterPaused => _PrinterPaused;
+        public bool LabelPresented => _LabelPresented;
+        public bool RewinderOutOrFault => _RewinderOutOrFault;
+        public bool CutterFault => _CutterFault;
+        public bool PaperOut => _PaperOut;
+        public bool RibbonSaverFault => _RibbonSaverFault;
+        public bool PrintHeadUp => _PrintHeadUp;
+        public bool TopOfFormFault => _TopOfFormFault;
+        public bool RibbonLow => _RibbonLow;
+        public bool Ready => _ready;
+        public bool WaitingForSignal => _WaitingForSignal;
+        public bool WaitingForData => _WaitingForData;
+        public bool Com1HasDataNotParsed => _Com1HasDataNotParsed;
 
         private DateTime? dataUltimoLogStatusIncompleto;
 
@@ -393,7 +393,7 @@ namespace QrCodeGenerator.Printer
             PrintString("Senha: " + senha, 1, 1, _posSenha, 200);
             if (VariaveisShared.ConfiguracaoModel.ExibeTipoAtendimentoHabilitado)
             {
-                PrintString(ObtemDescricaoPorTipoSenha(), 1, 1, _posCabecalho2, 200);
+                PrintString(ObtemDescricaoPorTipoSenha(), 1, 1, _posSenha - 30, 200);
             }
             if (VariaveisShared.ConfiguracaoModel.QrCodeHabilitado)
             {
