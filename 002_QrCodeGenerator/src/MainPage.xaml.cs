@@ -122,7 +122,7 @@ public partial class MainPage : ContentPage
 
     private PingReply PingHost(string endereco)
     {
-        Ping pingSender = new Ping();
+        using Ping pingSender = new Ping();
         PingReply reply = null;
         try
         {
@@ -190,7 +190,7 @@ public partial class MainPage : ContentPage
         catch (Exception ex)
         {
             LoggerHelper.GeraLog($"Erro ao iniciar o banco: {ex.Message} - StackTrace: {ex.StackTrace}");
-            return null;
+            return new ConfiguracaoModel();
         }
     }
 
@@ -431,7 +431,7 @@ public partial class MainPage : ContentPage
             {
                 LoggerHelper.GeraLog(resultadoDesserializado.Erro);
                 VariaveisShared.GradesObtidas = false;
-                sucesso = false;
+                return false;
             }
 
             TotemSenhaVO dados = JsonConvert.DeserializeObject<TotemSenhaVO>(resultadoDesserializado.Retorno as string);

@@ -35,7 +35,7 @@ public class MultiDepartamentoTests : IDisposable
 
     public void Dispose() { _servidor?.Stop(); _fim.Cancel(); }
 
-    private async Task<View> MontaGrade(int modelo)
+    private async Task<View> MontaGrade(int modelo, Action depoisDaGrade = null)
     {
         _servidor = new ServidorDalvitix(Path.Combine(AppContext.BaseDirectory, "dados", $"multi-t{modelo}.json")) { Saida = _ => { } };
         _servidor.Start(0, 0, 0);
@@ -49,6 +49,7 @@ public class MultiDepartamentoTests : IDisposable
             new App();
             var pagina = new MainPage();
             Assert.True(await pagina.GetConfigDALVITIX());
+            depoisDaGrade?.Invoke();
             await MopupService.Instance.PopAllAsync();
             await (Task)typeof(MainPage).GetMethod("MontaGradeSenhaMultiDepartamento", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(pagina, [await MetodosShared.TotemExibeSetaDepto()]);
@@ -73,8 +74,7 @@ public class MultiDepartamentoTests : IDisposable
         var grade = await MontaGrade(modelo);
 
         var itens = grade.GetVisualTreeDescendants().OfType<CollectionView>().Single().LogicalChildren.ToList();
-        var nomes = itens.Select(i => i.GetVisualTreeDescendants().Select(e => (e as Label)?.Text ?? (e as Button)?.Text).First(t => t != null));
-        Assert.Equal(_servidor.Loja.Departamentos.Select(d => d.Nome), nomes);
+        Assert.Equal(_servidor.Loja.Departamentos.Select(d => d.Nome), Nomes(grade));
         Assert.All(((Grid)grade).Children, c => Assert.InRange(Grid.GetColumn(c), 0, Math.Max(1, ((Grid)grade).ColumnDefinitions.Count) - 1));
         var setas = grade.GetVisualTreeDescendants().OfType<ImageButton>().Where(b => b.Source?.ToString() == "seta.png").ToList();
         Assert.Equal(2, setas.Count);
@@ -86,6 +86,16 @@ public class MultiDepartamentoTests : IDisposable
         var publicidade = await Espera(() => grade.GetVisualTreeDescendants().OfType<Frame>()
             .FirstOrDefault(f => f.Content is Image { IsVisible: true } or MediaElement { IsVisible: true }));
         Assert.Equal(modelo != 4, publicidade != null);
+    }
+
+    private static string[] Nomes(View grade) => grade.GetVisualTreeDescendants().OfType<CollectionView>().Single().LogicalChildren
+        .Select(i => i.GetVisualTreeDescendants().Select(e => (e as Label)?.Text ?? (e as Button)?.Text).First(t => t != null)).ToArray();
+
+    [Fact]
+    public async Task Departamento_renomeado_no_servidor_depois_da_grade_fica_fora_e_os_outros_aparecem()
+    {
+        var grade = await MontaGrade(1, () => _servidor.Loja.Departamentos[0].Nome = "Açougue e Peixaria");
+        Assert.Equal(["Padaria", "Frios"], Nomes(grade));
     }
 
     [Fact]

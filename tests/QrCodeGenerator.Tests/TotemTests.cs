@@ -115,6 +115,23 @@ public class TotemTests(TotemEmExecucao totem)
     }
 
     [Fact]
+    public void Com_a_impressao_desligada_a_senha_sai_mesmo_com_a_impressora_desconectada()
+    {
+        EsperaBotoes();
+        (Config.TipoImpressora, VariaveisShared.PrinterVerificada) = (EnumTipoImpressora.ESC_POS, false);
+        try
+        {
+            MetodosShared.VerificarImpressor(); // a impressora de rede sem ninguém na porta
+            Espera(() => VariaveisShared.Printer != null);
+            Toca("normal.png");
+            Espera(() => Tela() is var t && (t.Contains("#QrCodeImage") || t.Contains("MopupsDalvitixMensagem")));
+            Assert.DoesNotContain("não está conectada", Tela());
+        }
+        finally { (Config.TipoImpressora, VariaveisShared.PrinterVerificada) = (EnumTipoImpressora.None, false); MetodosShared.VerificarImpressor(); }
+        EsperaBotoes();
+    }
+
+    [Fact]
     public void O_cliente_escolhe_imprimir_ou_nao_em_tela_cheia_e_em_popup()
     {
         EsperaBotoes();

@@ -257,7 +257,7 @@ namespace QrCodeGenerator.GradesTotem
                         LoggerHelper.GeraLog("Senha: " + result.senha + " - Código Departamento: " + codigoAssociado);
                     }
                     var tipoImpressora = await DbConfiguracaoDAO.ObtemTipoImpressora();
-                    if (VariaveisShared.ConfiguracaoModel.ImpressaoHabilitada && tipoImpressora != EnumTipoImpressora.None && VariaveisShared.Printer == null || VariaveisShared.Printer != null && await VariaveisShared.Printer?.VerifyConnection() == false)
+                    if (VariaveisShared.ConfiguracaoModel.ImpressaoHabilitada && tipoImpressora != EnumTipoImpressora.None && (VariaveisShared.Printer == null || VariaveisShared.Printer != null && await VariaveisShared.Printer?.VerifyConnection() == false))
                     {
                         MetodosShared.AvisoImpressoraNaoConectada($"A impressora {tipoImpressora} não está conectada!");
 
@@ -268,7 +268,7 @@ namespace QrCodeGenerator.GradesTotem
                         return;
                     }
 
-                    using var exibirQrCode = new QRCodeSeqHelper(_gridPrincipal, _gridEspera, _gridQrCode, _imagemQrCode,
+                    var exibirQrCode = new QRCodeSeqHelper(_gridPrincipal, _gridEspera, _gridQrCode, _imagemQrCode,
                                           _lbMensagemQrCode, _lbMensagemSenha, VariaveisShared.Printer, VariaveisShared.ImprimirSenhaCliente, result.senha,
                                           VariaveisShared.DALVITIXSizeHelper.LastWidht, VariaveisShared.DALVITIXSizeHelper.LastHeight,
                                           VariaveisShared.ConfiguracaoModel.TipoTemporizacaoQrCode, VariaveisShared.ConfiguracaoModel.TempoQrCode,

@@ -202,6 +202,7 @@ public class QRCodeSeqHelper : IDisposable
                 || VariaveisShared.ConfiguracaoModel.ExibeSeta == true)
             {
                 OnQrCodePronto(_stream);
+                return;
             }
 
             OnQrCodeFinalizado?.Invoke(this, null);
@@ -305,7 +306,7 @@ public class QRCodeSeqHelper : IDisposable
                     _lbMensagemSenha.VerticalTextAlignment = TextAlignment.Center;
                     _lbMensagemSenha.HorizontalOptions = LayoutOptions.FillAndExpand;
                     _lbMensagemSenha.VerticalOptions = LayoutOptions.FillAndExpand;
-                    _lbMensagem.TextColor = AppSettings.Current.LabelTextColor;
+                    _lbMensagemSenha.TextColor = AppSettings.Current.LabelTextColor;
                     _lbMensagemSenha.IsVisible = true;
                     _qrCode.IsVisible = false;
 

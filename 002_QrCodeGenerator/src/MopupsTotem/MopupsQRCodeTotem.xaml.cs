@@ -215,6 +215,7 @@ public partial class MopupsQRCodeTotem
     {
         lbMensagem = new Label()
         {
+            Text = lbMensagem.Text,
             HorizontalTextAlignment = TextAlignment.Center,
             VerticalTextAlignment = TextAlignment.Center,
             FontSize = 28,

@@ -105,17 +105,17 @@ public partial class PopUpQrCode : Popup
         {
             swTempo.Stop();
             cancellationTokenSource?.Cancel();
+
+            QrCodeImage.Source = null;
+            memoryStream?.Dispose();
+
+            base.Close();
+
+            if (OnClose != null)
+            {
+                OnClose(this, new EventArgs());
+            }
         });
-
-        QrCodeImage.Source = null;
-        memoryStream?.Dispose();
-
-        base.Close();
-
-        if (OnClose != null)
-        {
-            OnClose(this, new EventArgs());
-        }
     }
 
     private void MonitoraTempoFecharPopup()

@@ -374,6 +374,9 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
 
             foreach (var departamento in listaDepartamentos)
             {
+                if (!respostaDepartamentos.Deptos.ContainsValue(departamento.ConteudoCustomizado))
+                    continue;
+
                 bool imagemGerada = false;
 
                 //Verifica se existe imagem carregada, caso contrario cria imagem da primeira letra
@@ -435,11 +438,11 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
 
         private string RedimencionaImagem(SKBitmap imagem, int width, int height, string caminhoImagem)
         {
-            var imagemTamanhoReduzido = imagem.Resize(new SKImageInfo(width, height), SKFilterQuality.High);
+            using var imagemTamanhoReduzido = imagem.Resize(new SKImageInfo(width, height), SKFilterQuality.High);
 
             using (var image = SKImage.FromBitmap(imagemTamanhoReduzido))
             using (var data = image.Encode(SKEncodedImageFormat.Png, 80))
-            using (var stream = File.OpenWrite(caminhoImagem))
+            using (var stream = File.Create(caminhoImagem))
             {
                 data.SaveTo(stream);
             }
@@ -602,7 +605,7 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
                                                                             _lbMensagemQrCode, _lbMensagemSenha, codDepto,
                                                                             _layoutMeio, width, height);
 
-            if (popup.GetParentWindow() == null)
+            if (!MopupService.Instance.PopupStack.OfType<MopupsMenuSenha>().Any())
             {
                 await MopupService.Instance.PushAsync(popup);
             }
