@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -191,6 +193,29 @@ public class ConfigPageTests : IDisposable
     }
 
     [Fact]
+    public async Task Lista_de_lojas_de_servidor_mudo_e_popup_de_salvar_nao_travam_a_tela()
+    {
+        var principal = await Abre();
+        var mudo = new TcpListener(IPAddress.Loopback, 0); // aceita a conexão e não responde
+        mudo.Start();
+        await Ui(() => Campo<Entry>(Atual, "tbPorta").Text = ((IPEndPoint)mudo.LocalEndpoint).Port.ToString());
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        await Clica("btnAtualizarLojas");
+        Assert.True(sw.ElapsedMilliseconds < 2000);
+        mudo.Stop();
+        await PopupDalvitix("Nenhuma loja encontrada");
+
+        await Ui(() => Campo<Entry>(Atual, "tbPorta").Text = _srv.PortaHttp.ToString());
+        await Clica("btnSalvar");
+        await Ate(() => Window.Overlays.OfType<PopUpDalvitix>().Any());
+        await Task.Delay(300);
+        sw.Restart();
+        Assert.True(await Ui(() => Window.Overlays.OfType<PopUpDalvitix>().Any())); // fecha sozinho após 2 s
+        Assert.True(sw.ElapsedMilliseconds < 1000);
+        await Ate(() => Atual == principal, 30000);
+    }
+
+    [Fact]
     public async Task Salva_registra_o_totem_recebe_o_TCP_e_volta_com_os_novos_textos()
     {
         var principal = await Abre(c => { c.Endereco = ""; c.Porta = ""; c.NomeLoja = ""; c.PalavraChave = ""; });
@@ -326,6 +351,7 @@ public class ConfigPageTests : IDisposable
         var vermelho = Color.FromRgba(Colors.Red.Red, Colors.Red.Green, Colors.Red.Blue, Colors.Red.Alpha);
         await Ate(() => Todos(Atual).OfType<Frame>().FirstOrDefault(f => f.BackgroundColor.ToHex() == vermelho.ToHex()) is Frame f
                         && f.GestureRecognizers.OfType<TapGestureRecognizer>().All(t => { t.SendTapped(f); return true; }));
+        Assert.True(await Ui(() => Todos(Atual).OfType<Frame>().GroupBy(f => (Grid.GetRow(f), Grid.GetColumn(f))).All(c => c.Count() == 1))); // cores padrão abaixo das da imagem
         await OkNoAlerta();
         await Ate(() => Atual.BackgroundColor?.ToHex() == vermelho.ToHex());
         await Clica("buttonPaleta");

@@ -69,7 +69,7 @@ public partial class MopupsDalvitixMensagem : Mopups.Pages.PopupPage
         else if (obtemListaLoja)
         {
             UrlServico = urlLoja;
-            ObtemListaLojas();
+            new Thread(ObtemListaLojas).Start();
         }
         else if (texto != null)
         {
@@ -191,7 +191,7 @@ public partial class MopupsDalvitixMensagem : Mopups.Pages.PopupPage
 
     private void ObtemListaLojas()
     {
-        lbMensagem.Text = "Nenhuma loja encontrada, verifique as configurações e/ou conexão com a rede!";
+        ExibirMensagem("Nenhuma loja encontrada, verifique as configurações e/ou conexão com a rede!");
         string mensagem = string.Empty;
         _listaLojas = new List<string>();
 
@@ -337,6 +337,8 @@ public partial class MopupsDalvitixMensagem : Mopups.Pages.PopupPage
         catch (Exception ex)
         {
             LoggerHelper.GeraLog($"Erro ao obter MITs na rede - StackTrace: {ex.StackTrace}");
+            falhaProcurarDalvitix = true;
+            ExibirMensagem(ex.Message);
         }
     }
 

@@ -70,7 +70,7 @@ namespace QrCodeGenerator.Views
             else if (obtemListaLoja && !string.IsNullOrEmpty(urlLoja))
             {
                 UrlServico = urlLoja;
-                ObtemListaLojasV2();
+                new Thread(ObtemListaLojasV2).Start();
             }
             else if (texto != null)
                 PopUpComum(texto, tempoEsperado);
@@ -148,15 +148,15 @@ namespace QrCodeGenerator.Views
 
         private void MonitoraTempoFecharPopup()
         {
+            swTempo.Start();
+            while (swTempo.ElapsedMilliseconds < (tempoEsperado * 1000))
+            {
+                Thread.Sleep(100);
+            }
+
+            swTempo.Stop();
             Dispatcher.Dispatch(() =>
             {
-                swTempo.Start();
-                while (swTempo.ElapsedMilliseconds < (tempoEsperado * 1000))
-                {
-                    Thread.Sleep(100);
-                }
-
-                swTempo.Stop();
                 Close(null);
                 cancellationTokenSource.Cancel();
             });
@@ -190,7 +190,7 @@ namespace QrCodeGenerator.Views
         private void ObtemListaLojasV2()
         {
 
-            lbMensagem.Text = "Nenhuma loja encontrada, verifique as configurações e/ou conexão com a rede!";
+            ExibirMensagem("Nenhuma loja encontrada, verifique as configurações e/ou conexão com a rede!");
 
             _listaLojas = new List<string>();
 
@@ -246,12 +246,12 @@ namespace QrCodeGenerator.Views
                 lbMensagem.IsVisible = true;
                 btnOk.IsVisible = false;
 
-                if (tempoEmEspera != null)
-                    Thread.Sleep((int)tempoEmEspera);
-
-                else
+                if (tempoEmEspera == null)
                     btnOk.IsVisible = true;
             }));
+
+            if (tempoEmEspera != null)
+                Thread.Sleep((int)tempoEmEspera);
         }
 
         void AtualizarLojas(JsonArray lojas)
@@ -328,6 +328,8 @@ namespace QrCodeGenerator.Views
             catch (Exception e)
             {
                 LoggerHelper.GeraLog($"Erro ao obter MITs na rede - StackTrace: {e.StackTrace}");
+                falhaProcurarDalvitix = true;
+                ExibirMensagem(e.Message);
             }
         }
 
