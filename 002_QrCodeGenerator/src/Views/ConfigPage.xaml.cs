@@ -127,7 +127,7 @@ public partial class ConfigPage : ContentPage
         }
         catch (Exception ex)
         {
-            LoggerHelper.GeraLog($"Erro ao salvar as configurações - StackTrace: {ex.StackTrace}");
+            LoggerHelper.GeraLog($"Erro ao salvar as configurações: {ex.Message} - StackTrace: {ex.StackTrace}");
         }
         finally
         {

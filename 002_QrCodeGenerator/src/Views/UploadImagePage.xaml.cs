@@ -75,7 +75,8 @@ public partial class UploadImagePage : ContentPage
                     AppSettings.Current.ImagePath = file.FullPath;
                     await Task.Run(() =>
                     {
-                        var bitmap = SKBitmap.Decode(SKData.Create(new MemoryStream(bytes)));
+                        using var dados = SKData.Create(new MemoryStream(bytes));
+                        using var bitmap = SKBitmap.Decode(dados);
 #pragma warning disable CA1416
                         var colors = GetImageColors(bitmap);
 
@@ -330,6 +331,7 @@ public partial class UploadImagePage : ContentPage
         });
 
         int numColunas = 10;
+        int linhaInicial = (grid.Children.Count + numColunas - 1) / numColunas; // abaixo das cores da imagem
         Frame[] frames = new Frame[coresPadrao.Count];
 
         for (int i = 0; i < coresPadrao.Count; i++)
@@ -346,7 +348,7 @@ public partial class UploadImagePage : ContentPage
                 Margin = new Thickness(3)
             };
 
-            int row = i / numColunas;
+            int row = linhaInicial + i / numColunas;
             int column = i % numColunas;
 
             // Adicionar um TapGestureRecognizer ao frame
@@ -401,18 +403,18 @@ public partial class UploadImagePage : ContentPage
         {
             Application.Current.Dispatcher.Dispatch(() =>
             {
+                AppSettings.Current.ToggleState = true;
                 SetColorTheme(Colors.Black, Colors.Black);
                 lblSwitch.Text = "Desativar Tema Escuro";
-                AppSettings.Current.ToggleState = true;
             });
         }
         else
         {
             Application.Current.Dispatcher.Dispatch(() =>
             {
+                AppSettings.Current.ToggleState = false;
                 SetColorTheme(Colors.White, Colors.White);
                 lblSwitch.Text = "Ativar Tema Escuro";
-                AppSettings.Current.ToggleState = false;
             });
         }
         AppSettings.Current.Save();
