@@ -84,7 +84,7 @@ namespace QrCodeGenerator
                         HostDoEnvio = ep.Address
                     };
 
-                    if (!produtos.Contains(tSCanInfo)) produtos.Add(tSCanInfo);
+                    if (!produtos.Exists(p => p.IP.Equals(tSCanInfo.IP) && p.Nome == tSCanInfo.Nome && p.Versao == tSCanInfo.Versao)) produtos.Add(tSCanInfo);
                 }
             }
             catch (Exception ex)
@@ -157,7 +157,7 @@ namespace QrCodeGenerator
 
         public override string ToString()
         {
-            return string.Format("(IP do Socket: {0} Nome: {1}, Ip:{2}, Versão:{3})", HostDoEnvio.ToString(), Nome, IP.ToString(), Versao);
+            return string.Format("(IP do Socket: {0} Nome: {1}, Ip:{2}, Versão:{3})", HostDoEnvio?.ToString(), Nome, IP.ToString(), Versao);
         }
         public IPAddress HostDoEnvio { get; set; }
         public IPAddress IP { get; set; }

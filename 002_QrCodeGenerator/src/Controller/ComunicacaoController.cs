@@ -19,7 +19,7 @@ public class ComunicacaoController
     private readonly List<DadosProntosPTOLEventArgs> FilaMsgRecebidas = new List<DadosProntosPTOLEventArgs>();
 
     private static readonly object lockerEnviaMensagem = new object();
-    private Stopwatch swGarbage = new Stopwatch();
+    private Stopwatch swGarbage = Stopwatch.StartNew();
     private static ComunicacaoController _Instancia = null;
 
     private CancellationToken _tokenPing;

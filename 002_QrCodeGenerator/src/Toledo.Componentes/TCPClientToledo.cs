@@ -27,6 +27,7 @@ namespace Toledo.Componentes
         /// <summary>Abre a conexão e a leitura; lancaExcecao = false devolve false (e dispara OnErroClient) em vez de lançar.</summary>
         public bool Abre(bool lancaExcecao)
         {
+            TcpClient cliente = null;
             try
             {
                 Fecha();
@@ -38,7 +39,7 @@ namespace Toledo.Componentes
                         throw new SocketException((int)SocketError.HostUnreachable);
                 }
 
-                var cliente = new TcpClient { NoDelay = true };
+                cliente = new TcpClient { NoDelay = true };
                 if (!cliente.ConnectAsync(IP, Porta).Wait(TIMEOUT_CONEXAO))
                 {
                     cliente.Dispose();
@@ -50,6 +51,7 @@ namespace Toledo.Componentes
             }
             catch (Exception)
             {
+                cliente?.Dispose();
                 OnErroClient?.Invoke(this, EventArgs.Empty);
                 if (lancaExcecao) throw;
                 return false;
