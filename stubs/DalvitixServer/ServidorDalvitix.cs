@@ -205,7 +205,7 @@ public class ServidorDalvitix
         }
     }
 
-    // The client puts values in the query unencoded; logs and listaDeptos come last and may hold '&', so they take the rest.
+    // Values are percent-decoded; logs and listaDeptos come last and take the rest (an unencoded '&' in them stays).
     private static Dictionary<string, string> Consulta(string alvo)
     {
         var q = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);

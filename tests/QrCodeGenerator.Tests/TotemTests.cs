@@ -175,6 +175,15 @@ public class TotemTests(TotemEmExecucao totem)
         LoggerHelper.GeraLog("linha para o servidor");
         await LoggerHelper.EnviaLogDalvitix7();
         Assert.Contains(totem.Servidor.LogsRecebidos, l => l.EndsWith("linha para o servidor"));
+
+        (totem.Servidor.Loja.NomeLoja, Config.NomeLoja) = ("Silva & Filhos", "Silva & Filhos");
+        try
+        {
+            LoggerHelper.GeraLog("senha #2 & 100%");
+            await LoggerHelper.EnviaLogDalvitix7();
+            Assert.Contains(totem.Servidor.LogsRecebidos, l => l.EndsWith("senha #2 & 100%"));
+        }
+        finally { (totem.Servidor.Loja.NomeLoja, Config.NomeLoja) = ("Loja Centro", "Loja Centro"); }
     }
 
     [Fact]

@@ -40,7 +40,7 @@ namespace QrCodeGenerator.API
         {
             string logsString = string.Join("|", logs);
 
-            var url = string.Format(APIS.URL_ENVIA_LOG_DALVITIX7, endereco, porta, guid, nomeLoja, logsString);
+            var url = string.Format(APIS.URL_ENVIA_LOG_DALVITIX7, endereco, porta, guid, Uri.EscapeDataString(nomeLoja), Uri.EscapeDataString(logsString));
 
             return await ExecAPIGet(url);
         }
@@ -84,7 +84,7 @@ namespace QrCodeGenerator.API
                     return new ReturnApiTotem();
                 }
 
-                var url = string.Format(APIS.URL_OBTEM_CONFIGURACAO_V2, endereco, porta, palavraChave, nomeLoja);
+                var url = string.Format(APIS.URL_OBTEM_CONFIGURACAO_V2, endereco, porta, Uri.EscapeDataString(palavraChave), Uri.EscapeDataString(nomeLoja));
 
                 return await ExecReturnApiTotem(url);
             }
@@ -98,7 +98,7 @@ namespace QrCodeGenerator.API
         {
             try
             {
-                var url = string.Format(APIS.URL_OBTEM_SENHA_V2, endereco, porta, palavraChave, codigoAssociado, nomeLoja, tipoAtendimento);
+                var url = string.Format(APIS.URL_OBTEM_SENHA_V2, endereco, porta, Uri.EscapeDataString(palavraChave), codigoAssociado, Uri.EscapeDataString(nomeLoja), tipoAtendimento);
 
                 return await ExecReturnApi(url);
             }
@@ -113,7 +113,7 @@ namespace QrCodeGenerator.API
         {
             try
             {
-                var url = string.Format(APIS.URL_BUSCA_ARQUIVO_MIDIA, endereco, porta, guid, nomeLoja, idArquivo);
+                var url = string.Format(APIS.URL_BUSCA_ARQUIVO_MIDIA, endereco, porta, guid, Uri.EscapeDataString(nomeLoja), idArquivo);
 
                 return await ExecAPIGet(url);
             }
@@ -128,7 +128,7 @@ namespace QrCodeGenerator.API
         {
             try
             {
-                var url = string.Format(APIS.URL_BUSCA_ARQUIVO_MIDIAS_NATIVAS, endereco, porta, guid, nomeMidia);
+                var url = string.Format(APIS.URL_BUSCA_ARQUIVO_MIDIAS_NATIVAS, endereco, porta, guid, Uri.EscapeDataString(nomeMidia));
 
                 return await ExecAPIGet(url);
             }
@@ -138,7 +138,7 @@ namespace QrCodeGenerator.API
         {
             try
             {
-                var url = string.Format(APIS.URL_PRE_CADASTRO, endereco, porta, guid, sistemaOperacional, InfoVersao.Versao, nomeLoja);
+                var url = string.Format(APIS.URL_PRE_CADASTRO, endereco, porta, guid, sistemaOperacional, InfoVersao.Versao, Uri.EscapeDataString(nomeLoja));
 
                 return await ExecReturnPreCadastro(url);
             }
@@ -159,7 +159,7 @@ namespace QrCodeGenerator.API
                     return null;
                 }
 
-                var url = string.Format(APIS.URL_OBTEM_GRADE_TOTEM_V1, endereco, porta, guid, nomeLoja);
+                var url = string.Format(APIS.URL_OBTEM_GRADE_TOTEM_V1, endereco, porta, guid, Uri.EscapeDataString(nomeLoja));
 
                 return await ExecAPIGet(url);
             }
@@ -173,7 +173,7 @@ namespace QrCodeGenerator.API
         {
             try
             {
-                var url = string.Format(APIS.URL_OBTEM_ULTIMA_ATUALIZACAO_TOTEM, endereco, porta, guid, nomeLoja);
+                var url = string.Format(APIS.URL_OBTEM_ULTIMA_ATUALIZACAO_TOTEM, endereco, porta, guid, Uri.EscapeDataString(nomeLoja));
 
                 return await ExecAPIGet(url);
 
@@ -188,7 +188,7 @@ namespace QrCodeGenerator.API
         {
             try
             {
-                var url = string.Format(APIS.URL_OBTEM_DEPARTAMENTOS, endereco, porta, guid, nomeLoja, departamentos);
+                var url = string.Format(APIS.URL_OBTEM_DEPARTAMENTOS, endereco, porta, guid, Uri.EscapeDataString(nomeLoja), Uri.EscapeDataString(departamentos));
 
                 return await ExecReturnDepartamentos(url);
             }

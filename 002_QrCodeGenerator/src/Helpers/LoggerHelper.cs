@@ -33,16 +33,16 @@ namespace QrCodeGenerator.Helpers
                 mensagem = mensagem.Replace('\n', '\t');
             }
 
-            logsDALVITIX7.Add(FormataMensagem(mensagem));
+            lock (logsDALVITIX7) logsDALVITIX7.Add(FormataMensagem(mensagem));
 
-            mensagem = logAntigo + FormataMensagem(mensagem);
+            mensagem = FormataMensagem(mensagem);
 
             // Escreve no arquivo com segurança
             try
             {
                 lock (caminhoArquivo)
                 {
-                    using var stream = File.OpenWrite(caminhoArquivo);
+                    using var stream = new FileStream(caminhoArquivo, FileMode.Append);
                     using var sr = new StreamWriter(stream);
                     sr.WriteLine(mensagem);
                 }
@@ -70,14 +70,14 @@ namespace QrCodeGenerator.Helpers
                 mensagem = mensagem.Replace('\n', '\t');
             }
 
-            mensagem = logAntigo + FormataMensagemPing(mensagem);
+            mensagem = FormataMensagemPing(mensagem);
 
             // Escreve no arquivo com segurança
             try
             {
                 lock (caminhoArquivoPing)
                 {
-                    using var stream = File.OpenWrite(caminhoArquivoPing);
+                    using var stream = new FileStream(caminhoArquivoPing, FileMode.Append);
                     using var sr = new StreamWriter(stream);
                     sr.WriteLine(mensagem);
                 }
@@ -257,13 +257,16 @@ namespace QrCodeGenerator.Helpers
         {
             if (logsDALVITIX7.Count > 0 && !string.IsNullOrEmpty(VariaveisShared.ConfiguracaoModel.Endereco))
             {
+                List<string> logs;
+                lock (logsDALVITIX7) logs = logsDALVITIX7.ToList();
+
                 await API.ApiCall.EnviaLogTotem(VariaveisShared.ConfiguracaoModel.Endereco,
                                      VariaveisShared.ConfiguracaoModel.Porta,
                                      VariaveisShared.ConfiguracaoModel.Guid,
                                      VariaveisShared.ConfiguracaoModel.NomeLoja,
-                                     logsDALVITIX7);
+                                     logs);
 
-                logsDALVITIX7.Clear();
+                lock (logsDALVITIX7) logsDALVITIX7.RemoveRange(0, logs.Count);
             }
         }
     }

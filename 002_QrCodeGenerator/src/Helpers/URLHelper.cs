@@ -81,7 +81,7 @@ namespace QrCodeGenerator.Helpers
 
             strJsonPayload = JsonConvert.SerializeObject(model);
 
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(strJsonPayload));
+            return Uri.EscapeDataString(Convert.ToBase64String(Encoding.ASCII.GetBytes(strJsonPayload)));
         }
     }
 
