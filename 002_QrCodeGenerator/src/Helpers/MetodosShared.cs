@@ -84,6 +84,7 @@ namespace QrCodeGenerator.Helpers
             }
             catch (Exception ex)
             {
+                VariaveisShared.PrinterVerificada = false;
                 LoggerHelper.GeraLog($"Não foi possivel obter a Classe de Controle do Impressor - Erro {ex.Message} - StackTrace:{ex.StackTrace}");
             }
         }
@@ -248,7 +249,7 @@ namespace QrCodeGenerator.Helpers
 
                     var cont = await conteudoCtx.ObtemConteudoAsync(idConteudo);
 
-                    if (cont == null || string.IsNullOrEmpty(cont.NomeMidia))
+                    if (cont == null || string.IsNullOrEmpty(cont.NomeMidia) || !File.Exists(Path.Combine(FileSystem.AppDataDirectory, cont.NomeMidia)))
                     {
                         return string.Empty;
                     }
@@ -524,6 +525,13 @@ namespace QrCodeGenerator.Helpers
             }
 
             var resultadoSucesso = Newtonsoft.Json.JsonConvert.DeserializeObject<ResultApiGrade>(resultApi);
+
+            if (!resultadoSucesso.Sucesso)
+            {
+                LoggerHelper.GeraLog("Erro ao obter imagem do DALVITIX: id:" + midia.Key.ToString());
+                return;
+            }
+
             byte[] bytes = Convert.FromBase64String(resultadoSucesso.Retorno.ToString());
 
             MidiaHelper.Instancia.SalvaArquivoFisico(bytes, midia.Value.NomeMidia);
