@@ -18,9 +18,10 @@ namespace QrCodeGenerator.DAO
                 return;
             }
 
-            Database = new SQLiteAsyncConnection(Constantes.SQLITE.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
+            var database = new SQLiteAsyncConnection(Constantes.SQLITE.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
 
-            await Database.CreateTableAsync<ArquivoMidiaModel>();
+            await database.CreateTableAsync<ArquivoMidiaModel>();
+            Database = database;
         }
 
         public async Task<string> ObtemCaminhoArquivoMidia(string nomeArquivo)

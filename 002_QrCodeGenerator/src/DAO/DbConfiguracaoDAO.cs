@@ -14,7 +14,9 @@ namespace QrCodeGenerator.DAO
 
         private async void IniciaBanco()
         {
-            Configuracao = await ObtemConfiguracaoAsync();
+            var anterior = Configuracao;
+            var configuracao = await ObtemConfiguracaoAsync();
+            Interlocked.CompareExchange(ref Configuracao, configuracao ?? anterior, anterior);
         }
 
         async Task Init()

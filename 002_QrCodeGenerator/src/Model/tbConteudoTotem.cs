@@ -36,7 +36,7 @@ namespace QrCodeGenerator.Model
         {
             var conteudo = new ConteudoTotemVO()
             {
-                _Sequencial = Id,
+                _Sequencial = Convert.ToInt32(Id.ToString().Substring(TipoConteudo == TipoConteudoTotem.Imagem ? 0 : ((int)TipoConteudo).ToString().Length)),
                 IdGrid = IdGrid,
                 IdZona = IdZona,
                 TipoConteudo = TipoConteudo,

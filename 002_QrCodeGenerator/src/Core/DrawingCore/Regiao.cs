@@ -31,8 +31,8 @@ public class Regiao : View
         {
             return new SKRect(AreaPercentual.Left * DimensaoPreview.Width / 100,
                               AreaPercentual.Top * DimensaoPreview.Height / 100,
-                              AreaPercentual.Width * DimensaoPreview.Width / 100,
-                              AreaPercentual.Height * DimensaoPreview.Height / 100);
+                              AreaPercentual.Right * DimensaoPreview.Width / 100,
+                              AreaPercentual.Bottom * DimensaoPreview.Height / 100);
         }
     }
     public SKRect AreaFisicaTela
@@ -41,8 +41,8 @@ public class Regiao : View
         {
             return new SKRect(AreaPercentual.Left * DimensaoTela.Width / 100,
                               AreaPercentual.Top * DimensaoTela.Height / 100,
-                              AreaPercentual.Width * DimensaoTela.Width / 100,
-                              AreaPercentual.Height * DimensaoTela.Height / 100);
+                              AreaPercentual.Right * DimensaoTela.Width / 100,
+                              AreaPercentual.Bottom * DimensaoTela.Height / 100);
         }
     }
 
