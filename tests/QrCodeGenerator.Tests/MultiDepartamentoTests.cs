@@ -35,9 +35,10 @@ public class MultiDepartamentoTests : IDisposable
 
     public void Dispose() { _servidor?.Stop(); _fim.Cancel(); }
 
-    private async Task<View> MontaGrade(int modelo, Action depoisDaGrade = null)
+    private async Task<View> MontaGrade(int modelo, Action depoisDaGrade = null, string semMidia = null)
     {
         _servidor = new ServidorDalvitix(Path.Combine(AppContext.BaseDirectory, "dados", $"multi-t{modelo}.json")) { Saida = _ => { } };
+        if (semMidia != null) _servidor.Loja.Departamentos.Single(d => d.Nome == semMidia).Midia = "nao-existe.png";
         _servidor.Start(0, 0, 0);
         VariaveisShared.ConfiguracaoModel = new ConfiguracaoModel
         {
@@ -96,6 +97,13 @@ public class MultiDepartamentoTests : IDisposable
     {
         var grade = await MontaGrade(1, () => _servidor.Loja.Departamentos[0].Nome = "Açougue e Peixaria");
         Assert.Equal(["Padaria", "Frios"], Nomes(grade));
+    }
+
+    [Fact]
+    public async Task Midia_que_o_servidor_nao_tem_deixa_o_departamento_com_a_inicial()
+    {
+        var grade = await MontaGrade(1, semMidia: "Padaria");
+        Assert.Equal(_servidor.Loja.Departamentos.Select(d => d.Nome), Nomes(grade));
     }
 
     [Fact]
