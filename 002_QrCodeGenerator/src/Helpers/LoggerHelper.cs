@@ -22,7 +22,6 @@ namespace QrCodeGenerator.Helpers
             {
                 DeletaLog();
 
-                logAntigo = string.Empty;
                 mensagem = "Log apagado por excesso de registros" + '\n' + mensagem;
             }
 
@@ -60,7 +59,6 @@ namespace QrCodeGenerator.Helpers
             if (logAntigo.Count(c => c == '\n') > 100)
             {
                 DeleteLogPing();
-                logAntigo = string.Empty;
             }
 
             if (mensagem.Contains(Environment.NewLine) || mensagem.Contains('\n'))
