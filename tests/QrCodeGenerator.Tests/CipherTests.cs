@@ -4,7 +4,7 @@ using Xunit;
 
 namespace QrCodeGenerator.Tests;
 
-// The block cipher of 001_Emb: the encryption that the PTOL protocol uses.
+// The block cipher of Emb: the encryption that the PTOL protocol uses.
 public unsafe class CipherTests
 {
     private static readonly byte[] Mensagem = Encoding.ASCII.GetBytes("Senha 0042 emitida no totem 01.."); // 4 blocks of 8
