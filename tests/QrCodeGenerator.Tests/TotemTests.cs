@@ -156,7 +156,7 @@ public class TotemTests(TotemEmExecucao totem)
             Assert.True(VariaveisShared.ImprimirSenhaCliente);
             Espera(() => !Tela().Contains("MopupsQRCodeTotem"));
         }
-        finally { (Config.ImpressaoHabilitada, Config.ImprimirQrCodeClienteHabilitado, Config.OpcaoPopup) = (false, false, EnumModoQrCode.Placeholder_BrowserPopUps); }
+        finally { (Config.ImpressaoHabilitada, Config.ImprimirQrCodeClienteHabilitado, Config.OpcaoPopup) = (false, false, EnumModoQrCode.Tela_Unica); }
         EsperaBotoes();
     }
 
@@ -183,7 +183,7 @@ public class TotemTests(TotemEmExecucao totem)
             Toca("btnOk");
             Espera(() => !Tela().Contains("MopupsDalvitixMensagem"));
         }
-        finally { (Config.PalavraChave, Config.Porta, Config.OpcaoPopup) = ("dalvitix", porta, EnumModoQrCode.Placeholder_BrowserPopUps); }
+        finally { (Config.PalavraChave, Config.Porta, Config.OpcaoPopup) = ("dalvitix", porta, EnumModoQrCode.Tela_Unica); }
     }
 
     [Fact]

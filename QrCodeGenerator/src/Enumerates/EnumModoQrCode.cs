@@ -2,7 +2,7 @@ namespace QrCodeGenerator.Enumerates
 {
     public enum EnumModoQrCode
     {
-        Placeholder_BrowserPopUps = 0,
+        Tela_Unica = 0,
         PopUp_Mopups = 1
     }
 }

@@ -280,7 +280,7 @@ namespace QrCodeGenerator.GradesTotem
                 }
 
                 // Caso não exibe o qrCode exibe essa mensagem
-                if (VariaveisShared.ConfiguracaoModel.OpcaoPopup != EnumModoQrCode.Placeholder_BrowserPopUps)
+                if (VariaveisShared.ConfiguracaoModel.OpcaoPopup != EnumModoQrCode.Tela_Unica)
                 {
                     var mensagem = "Não foi possivel obter a senha! \n Servidor de DALVITIX 7 inalcançável.";
                     var largura = VariaveisShared.DALVITIXSizeHelper.LastWidht * (double)0.9;
@@ -392,7 +392,7 @@ namespace QrCodeGenerator.GradesTotem
         private async void ClienteEscolheImprimirSenha()
         {
             VariaveisShared.ImprimirSenhaClienteBackgroundClicked = false;
-            if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Placeholder_BrowserPopUps)
+            if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Tela_Unica)
             {
                 _gridPrincipal.IsVisible = false;
                 _gridImprimeQrCode.IsVisible = true;

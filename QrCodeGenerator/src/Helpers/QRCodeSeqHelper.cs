@@ -79,11 +79,11 @@ public class QRCodeSeqHelper : IDisposable
 
         _stream?.Dispose();
 
-        if (enumModoQrCode == EnumModoQrCode.Placeholder_BrowserPopUps)
+        if (enumModoQrCode == EnumModoQrCode.Tela_Unica)
         {
             await MainThread.InvokeOnMainThreadAsync(async () =>
            {
-               if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Placeholder_BrowserPopUps)
+               if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Tela_Unica)
                {
                    _gridPrincipal.IsVisible = false;
                    _gridEspera.IsVisible = true;
@@ -245,7 +245,7 @@ public class QRCodeSeqHelper : IDisposable
                     txtMsg = "Voltando para a tela principal em: " + Environment.NewLine + Math.Ceiling((_tempoQrCode - swTempo.ElapsedMilliseconds) / 1000d) + " s";
                 }
 
-                if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Placeholder_BrowserPopUps)//Placeholder
+                if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Tela_Unica)
                 {
                     _lbMensagem.Text = txtMsg;
                 }
@@ -269,7 +269,7 @@ public class QRCodeSeqHelper : IDisposable
     {
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Placeholder_BrowserPopUps)
+            if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Tela_Unica)
             {
                 stream.Position = 0;
                 _qrCode.Source = ImageSource.FromStream(() => stream);
@@ -430,7 +430,7 @@ public class QRCodeSeqHelper : IDisposable
     {
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Placeholder_BrowserPopUps)
+            if (VariaveisShared.ConfiguracaoModel.OpcaoPopup == EnumModoQrCode.Tela_Unica)
             {
                 _gridEspera.IsVisible = false;
                 _gridQrCode.IsVisible = false;
