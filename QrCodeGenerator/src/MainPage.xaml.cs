@@ -74,8 +74,6 @@ public partial class MainPage : ContentPage
         InitializeLabels();
         SetupTimers();
 
-        var s = DeviceDisplay.MainDisplayInfo;
-
 
         if (!HelperBluetooth.PermissaoBluetoothOK)
         {

@@ -281,8 +281,6 @@ namespace QrCodeGenerator.API
                     return null;
                 }
 
-                var configRedeAPI = JsonConvert.DeserializeObject<ConfigRedeModel>(contents);
-
                 return JsonConvert.DeserializeObject<ReturnApiConfiguraTotem>(contents);
             }
             catch (Exception)
@@ -368,8 +366,7 @@ namespace QrCodeGenerator.API
                     return new ReturnApi { sucesso = false, erro = "Resposta vazia do servidor." };
                 }
 
-                var resultado = JsonConvert.DeserializeObject<ReturnApi>(contents);
-                return resultado;
+                return JsonConvert.DeserializeObject<ReturnApi>(contents);
             }
             catch (Exception ex)
             {

@@ -49,7 +49,6 @@ public class ImpressoraAttribute : Attribute
     public TotemPrinter RecuperaAttribute()
     {
         object o = Assembly.GetExecutingAssembly().CreateInstance(Impressora);
-        o?.GetType().IsAssignableTo(typeof(TotemPrinter));
         if (o != null && (o.GetType().Equals(typeof(TotemPrinter)) || o.GetType().IsAssignableTo(typeof(TotemPrinter))))
             return (TotemPrinter)o;
         else

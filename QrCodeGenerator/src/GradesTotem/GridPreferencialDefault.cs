@@ -283,8 +283,8 @@ namespace QrCodeGenerator.GradesTotem
                 if (VariaveisShared.ConfiguracaoModel.OpcaoPopup != EnumModoQrCode.Tela_Unica)
                 {
                     var mensagem = "Não foi possivel obter a senha! \n Servidor de DALVITIX 7 inalcançável.";
-                    var largura = VariaveisShared.DALVITIXSizeHelper.LastWidht * (double)0.9;
-                    var altura = VariaveisShared.DALVITIXSizeHelper.LastHeight / (float)3;
+                    var largura = VariaveisShared.DALVITIXSizeHelper.LastWidht * 0.9;
+                    var altura = VariaveisShared.DALVITIXSizeHelper.LastHeight / 3;
                     var popup = new MopupsDalvitixMensagem(mensagem, largura, altura);
                     if (popup.GetParentWindow() == null)
                         _ = MopupService.Instance.PushAsync(popup);

@@ -26,7 +26,7 @@ namespace QrCodeGenerator.Helpers
                 {
                     foreach (var v in Regioes)
                     {
-                        v.DimensaoPreview = new SKSize((float)(int)value.Width, (float)(int)value.Height);
+                        v.DimensaoPreview = new SKSize((int)value.Width, (int)value.Height);
                     }
                 }
                 
@@ -46,7 +46,7 @@ namespace QrCodeGenerator.Helpers
                 {
                     foreach (var v in Regioes)
                     {
-                        v.DimensaoTela = new SKSize((float)(int)value.Width, (float)(int)value.Height);
+                        v.DimensaoTela = new SKSize((int)value.Width, (int)value.Height);
                     }
                 }
 

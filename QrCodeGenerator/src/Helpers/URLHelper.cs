@@ -11,12 +11,7 @@ namespace QrCodeGenerator.Helpers
 
         public static string GetURLAPI_Cloud(string urlAmbiente, string assinatura, string guidHash)
         {
-            string strReturn = "";
-
-            strReturn = urlAmbiente + "FilaAtendimentoDALVITIX/v2" + "?data=" + GetFilaAtendimentoPayload(assinatura, guidHash);
-
-
-            return strReturn;
+            return urlAmbiente + "FilaAtendimentoDALVITIX/v2" + "?data=" + GetFilaAtendimentoPayload(assinatura, guidHash);
         }
 
         public static string GeraURLMIT(string assinatura, string guidHash)
@@ -54,11 +49,7 @@ namespace QrCodeGenerator.Helpers
 
         private static string GetURLAPI_DALVITIX(string assinatura, string guidHash)
         {
-            string strReturn = "";
-
-            strReturn = $"http://{VariaveisShared.ConfiguracaoModel.Endereco}:5000/" + "FilaAtendimentoDALVITIX/v2" + "?data=" + GetFilaAtendimentoPayload(assinatura, guidHash);
-
-            return strReturn;
+            return $"http://{VariaveisShared.ConfiguracaoModel.Endereco}:5000/" + "FilaAtendimentoDALVITIX/v2" + "?data=" + GetFilaAtendimentoPayload(assinatura, guidHash);
         }
 
         private static string GetFilaAtendimentoPayload(string assinatura, string guidHash)

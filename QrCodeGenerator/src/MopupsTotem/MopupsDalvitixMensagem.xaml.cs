@@ -213,7 +213,6 @@ public partial class MopupsDalvitixMensagem : Mopups.Pages.PopupPage
                 {
                     if (Convert.ToBoolean(resultado["sucesso"]!.ToString()) == false)
                     {
-                        List<string> lojas = new List<string>();
                         LojaEncontrada = false;
                         ExibirMensagem(resultado["erro"]!.ToString());
                         return;

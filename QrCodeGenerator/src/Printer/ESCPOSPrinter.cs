@@ -73,11 +73,9 @@ namespace QrCodeGenerator.Printer
         public override Task<bool> Connect()
         {
 
-            bool retorno = new bool();
+            bool retorno = false;
             try
             {
-                retorno = false;
-
                 return Task.Run(() => AtualizaBanco())
                     .ContinueWith(async t =>
                     {

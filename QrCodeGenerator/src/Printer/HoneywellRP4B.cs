@@ -273,7 +273,7 @@ namespace QrCodeGenerator.Printer
             //Padronizando como UTF 8 encode, resolve o problema de caracteres acentuados (diferente de tratar string por bytes, não é a string inteira, apenas cada caractere por byte)
             byte[] conteudoTextoBytes = Encoding.UTF8.GetBytes(text);
             byte rotacaoTexto = (byte)rotacao;
-            byte fonte = (byte)'9'.ToString()[0];
+            byte fonte = (byte)'9';
             byte widhtMultiplierHoneyWell = GetHoneyWellSizeMultiplier(widhtMultiplier);
             byte heightMultiplierHoneyWell = GetHoneyWellSizeMultiplier(heightMultiplier);
             byte[] comandoGeralPrintString = new byte[] { rotacaoTexto, fonte, widhtMultiplierHoneyWell, heightMultiplierHoneyWell };

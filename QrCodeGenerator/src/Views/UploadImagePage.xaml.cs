@@ -78,7 +78,7 @@ public partial class UploadImagePage : ContentPage
                         using var dados = SKData.Create(new MemoryStream(bytes));
                         using var bitmap = SKBitmap.Decode(dados);
 #pragma warning disable CA1416
-                        var colors = GetImageColors(bitmap);
+                        GetImageColors(bitmap);
 
                         AppSettings.Current.ImagePath = file.FullPath;
                         SaveSettings();
