@@ -58,7 +58,7 @@ namespace QrCodeGenerator
 
                 for (int i = 0; i < interacoes; i++)
                 {
-                    EsperaSegura(1000);
+                    EsperaSegura(CONSTANTES.TEMPO_ESPERA_DEFAULT_PROTOCOLO_UDP);
                     LeDadosTScan();
                 }
             }

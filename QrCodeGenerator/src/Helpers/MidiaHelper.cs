@@ -95,7 +95,7 @@ namespace QrCodeGenerator.Helpers
                     string fileName = new FileInfo(caminhoArquivo).Name;
                     fileName = fileName.ToLower();
 
-                    if (fileName.ToUpper() != "DALVITIX.db3".ToUpper() && fileName.ToUpper() != "DALVITIX.db3-journal".ToUpper() && fileName.ToUpper() != "log.txt".ToUpper())
+                    if (fileName.ToUpper() != Constantes.SQLITE.NomeBanco.ToUpper() && fileName.ToUpper() != (Constantes.SQLITE.NomeBanco + "-journal").ToUpper() && fileName.ToUpper() != "log.txt".ToUpper())
                     {
                         File.Delete(caminhoArquivo);
                     }
