@@ -115,14 +115,14 @@ public class ComunicacaoController
     private bool IniciaClient()
     {
         bool res = false;
-        string _ec = VariaveisShared.ConfiguracaoModel.Endereco;
+        string _endereco = VariaveisShared.ConfiguracaoModel.Endereco;
         int _port = VariaveisShared.ConfiguracaoModel.PortaTCP;
         string _chave = VariaveisShared.ConfiguracaoModel.ChaveCriptogradia;
         bool utilizaIcmp = VariaveisShared.ConfiguracaoModel.ICMP;
 
         try
         {
-            if (!string.IsNullOrEmpty(_ec))
+            if (!string.IsNullOrEmpty(_endereco))
             {
                 //Cria o protocolo
                 if (protocoloCliente == null)
@@ -137,7 +137,7 @@ public class ComunicacaoController
                 protocoloCliente.Chave = _chave;
 
                 //Cria o cliente TCP quando necessário.
-                if (clientTol == null || clientTol.ClienteTCP == null || clientTol.IP != _ec || clientTol.Porta != _port || !clientTol.ClienteTCP.Connected)
+                if (clientTol == null || clientTol.ClienteTCP == null || clientTol.IP != _endereco || clientTol.Porta != _port || !clientTol.ClienteTCP.Connected)
                 {
 
                     if (clientTol != null)
@@ -147,7 +147,7 @@ public class ComunicacaoController
                     }
                     clientTol = new TCPClientToledo();
                     clientTol.Porta = _port;
-                    clientTol.IP = _ec;
+                    clientTol.IP = _endereco;
                     clientTol.OnChegadaDadosTCP -= tcpServer_OnChegadaDadosTCP;
                     clientTol.OnChegadaDadosTCP += tcpServer_OnChegadaDadosTCP;
                     clientTol.OnErroClient -= clientTol_OnErroClient;

@@ -33,15 +33,15 @@ namespace QrCodeGenerator.GradesTotem
 
             double dblHorizontal = DalvitixSizeHelper.CalculaLarguraDisplay();
             double dblVertical = DalvitixSizeHelper.CalculaAlturaDisplay();
-            double dblSizeAChange = 0;
+            double dblLado = 0;
 
             if (dblHorizontal > dblVertical)
             {
-                dblSizeAChange = dblVertical;
+                dblLado = dblVertical;
             }
             else
             {
-                dblSizeAChange = dblHorizontal;
+                dblLado = dblHorizontal;
             }
 
             string texto = "FILA DE ATENDIMENTO";
@@ -49,7 +49,7 @@ namespace QrCodeGenerator.GradesTotem
             Label letreiroTopo = new Label
             {
                 Text = texto,
-                FontSize = Ferramentas.CalculaTamanhoFonte(texto, dblSizeAChange),
+                FontSize = Ferramentas.CalculaTamanhoFonte(texto, dblLado),
                 TextColor = AppSettings.Current.LabelTextColor,
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Start,

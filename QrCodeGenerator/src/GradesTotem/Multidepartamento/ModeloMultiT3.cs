@@ -174,10 +174,9 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
 
                 AdicionaGestoAFrame(frameDepartamento);
 
-                Grid gridRealidade = new Grid();
-                gridRealidade = MontaListaImageButton(larguraSugeridaFrame, alturaSugeridaFrame);
+                Grid gridDepartamento = MontaListaImageButton(larguraSugeridaFrame, alturaSugeridaFrame);
 
-                frameDepartamento.Content = gridRealidade;
+                frameDepartamento.Content = gridDepartamento;
                 return frameDepartamento;
             });
 

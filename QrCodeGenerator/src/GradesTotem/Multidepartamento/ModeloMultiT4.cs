@@ -66,18 +66,18 @@ public class ModeloMultiT4 : ModeloMultiBase
         var listaDepartamentos = await MontaListaDepartamentos(width * 0.45, height * 0.3, true);
         frameDepartamento.Content = listaDepartamentos;
 
-        var seta1 = CriaSeta(270, height, width);
-        seta1.Pressed -= AnimacaoBotaoClicked;
-        seta1.Pressed += AnimacaoBotaoClicked;
-        seta1.Clicked += (sender, e) =>
+        var setaAvanca = CriaSeta(270, height, width);
+        setaAvanca.Pressed -= AnimacaoBotaoClicked;
+        setaAvanca.Pressed += AnimacaoBotaoClicked;
+        setaAvanca.Clicked += (sender, e) =>
         {
             AvancaLista(listaDepartamentos);
         };
 
-        var seta2 = CriaSeta(90, height, width);
-        seta2.Pressed -= AnimacaoBotaoClicked;
-        seta2.Pressed += AnimacaoBotaoClicked;
-        seta2.Clicked += (sender, e) =>
+        var setaVolta = CriaSeta(90, height, width);
+        setaVolta.Pressed -= AnimacaoBotaoClicked;
+        setaVolta.Pressed += AnimacaoBotaoClicked;
+        setaVolta.Clicked += (sender, e) =>
         {
             VoltaLista(listaDepartamentos);
         };
@@ -86,9 +86,9 @@ public class ModeloMultiT4 : ModeloMultiBase
 
         if (_quantidadeDepartamentos >= 5 && !exibeSeta)
         {
-            layoutVertical.Children.Add(seta1);
+            layoutVertical.Children.Add(setaAvanca);
             layoutVertical.Children.Add(frameDepartamento);
-            layoutVertical.Children.Add(seta2);
+            layoutVertical.Children.Add(setaVolta);
         }
         else
         {
@@ -104,9 +104,9 @@ public class ModeloMultiT4 : ModeloMultiBase
 
         if (exibeSeta)
         {
-            var seta3 = CriaSeta(90, height, width);
-            gridMultiDepartamento.SetRow(seta3, 2);
-            gridMultiDepartamento.Children.Add(seta3);
+            var setaBaixo = CriaSeta(90, height, width);
+            gridMultiDepartamento.SetRow(setaBaixo, 2);
+            gridMultiDepartamento.Children.Add(setaBaixo);
             linhaUltimoConteudo = 3;
         }
 

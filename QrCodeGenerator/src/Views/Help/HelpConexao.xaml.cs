@@ -24,23 +24,23 @@ public partial class HelpConexao : ContentPage
 
     private void AjustaTamanhoFrame()
     {
-        float AlturaDisplay_ = DalvitixSizeHelper.CalculaAlturaDisplay();
-        float LarguraDisplay_ = DalvitixSizeHelper.CalculaLarguraDisplay();
+        float alturaDisplay = DalvitixSizeHelper.CalculaAlturaDisplay();
+        float larguraDisplay = DalvitixSizeHelper.CalculaLarguraDisplay();
 
-        if (AlturaDisplay_ >= LarguraDisplay_)
+        if (alturaDisplay >= larguraDisplay)
         {
-            frameConexao.WidthRequest = LarguraDisplay_ * 0.8;
+            frameConexao.WidthRequest = larguraDisplay * 0.8;
         }
         else
         {
-            frameConexao.WidthRequest = LarguraDisplay_ * 0.9;
+            frameConexao.WidthRequest = larguraDisplay * 0.9;
         }
 
-        imgConfigIp.HeightRequest = AlturaDisplay_ * 0.3;
-        imgConfigIp.WidthRequest = LarguraDisplay_ * 0.4;
+        imgConfigIp.HeightRequest = alturaDisplay * 0.3;
+        imgConfigIp.WidthRequest = larguraDisplay * 0.4;
 
-        imgConfigPorta.HeightRequest = AlturaDisplay_ * 0.3;
-        imgConfigPorta.WidthRequest = LarguraDisplay_ * 0.4;
+        imgConfigPorta.HeightRequest = alturaDisplay * 0.3;
+        imgConfigPorta.WidthRequest = larguraDisplay * 0.4;
     }
     private void LabelTextColorColorChanged(Color color)
     {

@@ -18,18 +18,18 @@ public partial class HelpTelaWindows : ContentPage
 
 	private void AjustaTamanhoFrame()
 	{
-		var display = Helpers.DalvitixSizeHelper.CalculaAlturaDisplay();
+		var alturaDisplay = Helpers.DalvitixSizeHelper.CalculaAlturaDisplay();
 
-		var LarguraDisplay = Helpers.DalvitixSizeHelper.CalculaLarguraDisplay();
+		var larguraDisplay = Helpers.DalvitixSizeHelper.CalculaLarguraDisplay();
 
-		if (display >= LarguraDisplay)
+		if (alturaDisplay >= larguraDisplay)
 		{
-			frameMenuHelp.WidthRequest = LarguraDisplay * 0.8;
+			frameMenuHelp.WidthRequest = larguraDisplay * 0.8;
 
 		}
 		else
 		{
-			frameMenuHelp.WidthRequest = LarguraDisplay * 0.7;
+			frameMenuHelp.WidthRequest = larguraDisplay * 0.7;
 		}
     }
 
