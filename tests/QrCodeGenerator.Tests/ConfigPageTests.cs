@@ -28,7 +28,7 @@ using Xunit;
 
 namespace QrCodeGenerator.Tests;
 
-// The settings screen (issue 8) as the installer uses it: the app on the stand-in's main thread, MainPage at the
+// The settings screen as the installer uses it: the app on the stand-in's main thread, MainPage at the
 // root, the DALVITIX 7 stand-in in-process on 127.0.0.1 (HTTP, TCP, UDP discovery).
 [Collection("AppDataDirectory")]
 public class ConfigPageTests : IDisposable
