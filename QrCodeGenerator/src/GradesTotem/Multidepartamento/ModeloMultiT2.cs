@@ -110,7 +110,7 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
             gridMultiDepartamento.SetRow(labelMultidepartamentos, 0);
             gridMultiDepartamento.Children.Add(labelMultidepartamentos);
             int linhaValor = 1;
-            int linhaValor2 = 2;
+            int linhaPublicidade = 2;
 
             if (exibeSeta)
             {
@@ -121,13 +121,13 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
                 seta.Margin = new Thickness(0, 0, 0, 5);
 
                 linhaValor = 2;
-                linhaValor2 = 3;
+                linhaPublicidade = 3;
 
             }
 
             gridMultiDepartamento.SetRow(layoutSelecao, linhaValor);
             gridMultiDepartamento.Children.Add(layoutSelecao);
-            gridMultiDepartamento.SetRow(_framePublicitario, linhaValor2);
+            gridMultiDepartamento.SetRow(_framePublicitario, linhaPublicidade);
             gridMultiDepartamento.Children.Add(_framePublicitario);
 
             ConfiguraVariaveisGrid(gridPrincipal, gridQrCode, gridImprimeQrCode, gridEspera, gridFalha, imagemQrCode, lbMensagemQrCode,

@@ -119,7 +119,7 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
             gridMultiDepartamento.SetRow(labelMultidepartamentos, 1);
             gridMultiDepartamento.Children.Add(labelMultidepartamentos);
 
-            Int32 valor = 3;
+            Int32 linhaLista = 3;
 
             if (exibeSeta)
             {
@@ -128,14 +128,14 @@ namespace QrCodeGenerator.GradesTotem.Multidepartamento
                 gridMultiDepartamento.SetRow(setaBaixo, 2);
                 gridMultiDepartamento.Children.Add(setaBaixo);
 
-                valor = 3;
+                linhaLista = 3;
             }
             else
             {
-                valor = 2;
+                linhaLista = 2;
             }
 
-            gridMultiDepartamento.SetRow(gridLista, valor);
+            gridMultiDepartamento.SetRow(gridLista, linhaLista);
             gridMultiDepartamento.Children.Add(gridLista);
 
             ConfiguraVariaveisGrid(gridPrincipal, gridQrCode, gridImprimeQrCode, gridEspera, gridFalha, imagemQrCode, lbMensagemQrCode, lbMensagemSenha, layoutMeio);
